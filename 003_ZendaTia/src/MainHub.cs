@@ -14,6 +14,7 @@ using System.Diagnostics;
 using System.Management;
 using ZylSerialPort;
 using System.Xml;
+using SelriRix;
 
 namespace ZendaTia
 {

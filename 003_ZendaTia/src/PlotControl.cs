@@ -5,6 +5,7 @@ namespace ZendaTia
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
+    using SelriRix;
 
     /// <summary>
     /// Draws and edits one plot variable of the parent product. Ranges are in raw units: the Raw
