@@ -95,7 +95,7 @@ namespace ZendaTia
                             String strTemp2;
                             strTemp1 = settingVar.get_display_name();
                             strTemp2 = ParentProduct.FindFullTabNumbers(strEquName);
-                            String strTemp3 = ParentProduct.GetTabText(strTemp2);
+                            String strTemp3 = ParentProduct.FindTabText(strTemp2);
                             if (strTemp1.Length > 0)
                             {
                                 strTemp = ("To enable this screen.\nSet   \"" + strTemp1 +

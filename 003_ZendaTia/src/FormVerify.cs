@@ -31,7 +31,7 @@ namespace ZendaTia
       this.Text = "Transfer Verify Errors";
       this.Visible = false;
       this.Size = new System.Drawing.Size(500, 200);
-      this.Icon = main_hub.MsdIcon;
+      this.Icon = main_hub.IxmetorIcon;
 
       this.ErrorText = new System.Windows.Forms.RichTextBox();
       this.Controls.Add(this.ErrorText);

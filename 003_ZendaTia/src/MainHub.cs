@@ -12,7 +12,7 @@ using System.Net;
 
 using System.Diagnostics;
 using System.Management;
-using ZylSerialPort;
+using ZendaTia;
 using System.Xml;
 using SelriRix;
 

@@ -223,8 +223,8 @@ namespace ZendaTia
 						foreach (string VarString in FileVarList) {
 							string FileUnitId = ExtractField(VarString, 3, ';');
 							string FileUnitPgn = FindUnitPgn(MffFileList, FileUnitId);
-							string DisplayStr = RawToDisplayStr(FileUnitPgn, FileValue, ParentProduct.isEnglish());
-							string DisplayUnits = FindDisplayUnits(FileUnitPgn, ParentProduct.isEnglish());
+							string DisplayStr = RawToDisplayStr(FileUnitPgn, FileValue, ParentProduct.IsEnglish());
+							string DisplayUnits = FindDisplayUnits(FileUnitPgn, ParentProduct.IsEnglish());
 
 							if (DisplayStr.Length > 0)
 							{
@@ -274,8 +274,8 @@ namespace ZendaTia
 							{
 								string ConvertUnitId = ExtractField(VarString, 3, ';');
 								string ConvertUnitPgn = FindUnitPgn(MffFileList, ConvertUnitId);
-								DisplayStr = RawToDisplayStr(ConvertUnitPgn, ConvertValue, ParentProduct.isEnglish());
-								DisplayUnits = FindDisplayUnits(ConvertUnitPgn, ParentProduct.isEnglish());
+								DisplayStr = RawToDisplayStr(ConvertUnitPgn, ConvertValue, ParentProduct.IsEnglish());
+								DisplayUnits = FindDisplayUnits(ConvertUnitPgn, ParentProduct.IsEnglish());
 							}
 							if (ConvertVar.StartsWith("A"))
 							{
@@ -439,8 +439,8 @@ namespace ZendaTia
 							string EflashUnitPgn = FindUnitPgn(MffFileList, EflashChoiceList);
 							string RebuildUnitPgn = FindUnitPgn(MffProdList, RebuildChoiceList);
 							
-							string DisplayStr = RawToDisplayStr(EflashUnitPgn, strFileData, ParentProduct.isEnglish());
-							RebuildData = DisplayStrToRaw(RebuildUnitPgn, DisplayStr, ParentProduct.isEnglish());
+							string DisplayStr = RawToDisplayStr(EflashUnitPgn, strFileData, ParentProduct.IsEnglish());
+							RebuildData = DisplayStrToRaw(RebuildUnitPgn, DisplayStr, ParentProduct.IsEnglish());
 						}
 						
 						//Write the data to the appropriate screen
@@ -516,8 +516,8 @@ namespace ZendaTia
 					while (FileDataStr.Length >= EflashStrIncrement) {
 						string EflashData = FileDataStr.Substring(0, EflashStrIncrement);
 						FileDataStr = FileDataStr.Substring(EflashStrIncrement);
-						string DisplayStr = RawToDisplayStr(EflashBytesPerTableElement, EflashData, ParentProduct.isEnglish());
-						RebuildData = RebuildData + DisplayStrToRaw(RebuildBytesPerTableElement, DisplayStr, ParentProduct.isEnglish());
+						string DisplayStr = RawToDisplayStr(EflashBytesPerTableElement, EflashData, ParentProduct.IsEnglish());
+						RebuildData = RebuildData + DisplayStrToRaw(RebuildBytesPerTableElement, DisplayStr, ParentProduct.IsEnglish());
 						
 					}
 					//Write the data to the screen
@@ -595,15 +595,15 @@ namespace ZendaTia
 						{
 							string XferPointY = XferPointDataStr.Substring(0, XferPointStrIncrementY);
 							XferPointDataStr = XferPointDataStr.Substring(XferPointStrIncrementY);
-							string DisplayStr = RawToDisplayStr(XferPointTablePointUnitYId, XferPointY, ParentProduct.isEnglish());
-							PointDataY = DisplayStrToRaw(InstallTablePointUnitYId, DisplayStr, ParentProduct.isEnglish());
+							string DisplayStr = RawToDisplayStr(XferPointTablePointUnitYId, XferPointY, ParentProduct.IsEnglish());
+							PointDataY = DisplayStrToRaw(InstallTablePointUnitYId, DisplayStr, ParentProduct.IsEnglish());
 						}
 						if(XferPointDataStr.Length >= XferPointStrIncrementX)
 						{
 							string XferPointX = XferPointDataStr.Substring(0, XferPointStrIncrementX);
 							XferPointDataStr = XferPointDataStr.Substring(XferPointStrIncrementX);
-							string DisplayStr = RawToDisplayStr(XferPointTablePointUnitXId, XferPointX, ParentProduct.isEnglish());
-							PointDataX = DisplayStrToRaw(InstallTablePointUnitXId, DisplayStr, ParentProduct.isEnglish());
+							string DisplayStr = RawToDisplayStr(XferPointTablePointUnitXId, XferPointX, ParentProduct.IsEnglish());
+							PointDataX = DisplayStrToRaw(InstallTablePointUnitXId, DisplayStr, ParentProduct.IsEnglish());
 						}
 						// Stops at the first incomplete Y/X pair, so a half point at the end of
 						// the data is dropped rather than written.

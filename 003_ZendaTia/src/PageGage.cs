@@ -336,7 +336,7 @@ namespace ZendaTia
       {
           int NewLang = 0;
           // Language 1 is used for English and 0 otherwise.
-          if (ParentProduct.isEnglish())
+          if (ParentProduct.IsEnglish())
           {
               NewLang = 1;
           }

@@ -75,7 +75,7 @@ namespace ZendaTia
                 // first visible tick, and not in the constructor.
                 if (PageLabel.Text.Length == 0)
                 {
-                    PageLabel.Text = ParentProduct.GetTabText(strSelectedTab);
+                    PageLabel.Text = ParentProduct.FindTabText(strSelectedTab);
 
                    if (PageLock == true)
                     {

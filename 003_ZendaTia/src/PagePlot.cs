@@ -362,7 +362,7 @@ namespace ZendaTia
                     PlotDataAdjustGui(MyPlotVar);
                     if (PageLabel.Text.Length == 0)
                     {
-                        PageLabel.Text = ParentProduct.GetTabText(strSelectedTab);
+                        PageLabel.Text = ParentProduct.FindTabText(strSelectedTab);
                         if (PageLock)
                         {
                             PageLabel.Text += "  (Read Only)";
@@ -4411,7 +4411,7 @@ namespace ZendaTia
                     string strXUnits = "";
                     string strYName = "";
                     string strYUnits = "";
-                    strCsv += "Plot\n," + ParentProduct.GetTabText(strSelectedTab) + "\n";
+                    strCsv += "Plot\n," + ParentProduct.FindTabText(strSelectedTab) + "\n";
                     strCsv += "Units\n," + ParentProduct.GetLanguageText() + "\n";
                     strCsv += "Axis\n";
                     MonitorVar MyMonX = ParentProduct.FindMonitorVar(strMonX);
@@ -4457,7 +4457,7 @@ namespace ZendaTia
             PlotVar MyPlotVar = GetPlotVar();
             if (MyPlotVar != null)
             {
-                strCsv += "Plot\n," + ParentProduct.GetTabText(strSelectedTab) + "\n";
+                strCsv += "Plot\n," + ParentProduct.FindTabText(strSelectedTab) + "\n";
                 strCsv += "Units\n," + ParentProduct.GetLanguageText() + "\n";
                 strCsv += "Axis\n";
                 string strXName = "";
@@ -4672,7 +4672,7 @@ namespace ZendaTia
             string strxMax = MyPlotVar.RawToDisplayStr(xMax, "X");
             GetPasteLimits("0.0", strxMin, strxMax, NewMaxPoints.ToString(), strDstName, strSrcName, strError);
 
-            bool isEnglish = ParentProduct.isEnglish();
+            bool isEnglish = ParentProduct.IsEnglish();
             double OffsetY = MyPlotVar.DisplayStrToRaw(strUserData1, "Y", isEnglish);
             double xFirstPoint = MyPlotVar.DisplayStrToRaw(strUserData2, "X", isEnglish);
             double xLastPoint = MyPlotVar.DisplayStrToRaw(strUserData3, "X", isEnglish);

@@ -364,7 +364,7 @@ namespace ZendaTia {
 
         public void SetDefaultUnits() {
             int Lang = 0;
-            if (ParentProduct.isEnglish()) {
+            if (ParentProduct.IsEnglish()) {
                 Lang = 1;
             }
             if (AllSettingsList != null) {
@@ -1009,7 +1009,7 @@ namespace ZendaTia {
         }//end AdjustGui
 
         private void ShowTabName() {
-            PageLabel.Text = ParentProduct.GetTabText(strSelectedTab);
+            PageLabel.Text = ParentProduct.FindTabText(strSelectedTab);
             if (PageLock) {
                 PageLabel.Text += "  (Read Only)";
             }
@@ -1652,7 +1652,7 @@ namespace ZendaTia {
         public string GetExportSettings() {
             string strDataValue = "";
 
-            string strExportData = "Setting\n," + ParentProduct.GetTabText(strSelectedTab) + "\n";
+            string strExportData = "Setting\n," + ParentProduct.FindTabText(strSelectedTab) + "\n";
             strExportData += "Units\n," + ParentProduct.GetLanguageText() + "\n";
             strExportData += "Data\n";
             if (SettingsGrid.DataSource == SettingsCkDataList) {

@@ -745,7 +745,7 @@ namespace ZendaTia
                 // label is empty. Clearing PageLabel.Text makes the next tick redo them.
                 if (PageLabel.Text.Length == 0)
                 {
-                    PageLabel.Text = ParentProduct.GetTabText(strSelectedTab);
+                    PageLabel.Text = ParentProduct.FindTabText(strSelectedTab);
                     if (PageLock)
                         PageLabel.Text += "  (Read Only)";
                     string HelpText = ParentProduct.GetHelpText(strHelpSel);
@@ -1582,7 +1582,7 @@ namespace ZendaTia
                 // The layout must stay in step with ImportTable: a "Data" marker, then the axis
                 // line beginning ",,,", a blank line, and rows from highest raw row down, each as
                 // ",axis,,v1,v2...".
-                strReturn += "Table\n," + ParentProduct.GetTabText(strSelectedTab) + "\n";
+                strReturn += "Table\n," + ParentProduct.FindTabText(strSelectedTab) + "\n";
                 strReturn += "Units\n," + ParentProduct.GetLanguageText() + "\n";
                 strReturn += "Axis\n";
                 strReturn += "Data\n";

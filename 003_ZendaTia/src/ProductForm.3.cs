@@ -1031,7 +1031,7 @@ namespace ZendaTia
             }
 
             string sPath = strTab;
-            TabPage dlgTab = GetTabPage(sPath);
+            TabPage dlgTab = FindTabPage(sPath);
             if (dlgTab == null)
             {
                 return;
@@ -1127,7 +1127,7 @@ namespace ZendaTia
                 if (tv != null)
                 {
                     string sPath = tv.GetTabLocation();
-                    TabPage dlgTab = GetTabPage(sPath);
+                    TabPage dlgTab = FindTabPage(sPath);
                     // Unlike the plain settings line, this always creates a new page, even if the
                     // tab already has one.
                     page = new PageSettings(this, sPath);
@@ -1201,7 +1201,7 @@ namespace ZendaTia
 
             PageTable page = null;
             string sPath = strTab;
-            TabPage dlgTab = GetTabPage(sPath);
+            TabPage dlgTab = FindTabPage(sPath);
             if (dlgTab == null)
             {
                 return;
@@ -1282,7 +1282,7 @@ namespace ZendaTia
                 if (tv != null)
                 {
                     string sPath = tv.GetTabLocation();
-                    TabPage dlgTab = GetTabPage(sPath);
+                    TabPage dlgTab = FindTabPage(sPath);
                     PageTable page = new PageTable(this.ParentProduct, strVar, sPath);
                     if (page != null && dlgTab != null)
                     {
@@ -1351,7 +1351,7 @@ namespace ZendaTia
 
             PagePlot page = null;
             string sPath = strTab;
-            TabPage dlgTab = GetTabPage(sPath);
+            TabPage dlgTab = FindTabPage(sPath);
             if (dlgTab == null)
             {
                 return;
@@ -1435,7 +1435,7 @@ namespace ZendaTia
                 if (tv != null)
                 {
                     string sPath = tv.GetTabLocation();
-                    TabPage dlgTab = GetTabPage(sPath);
+                    TabPage dlgTab = FindTabPage(sPath);
                     PagePlot page = new PagePlot(this.ParentProduct, strVar, sPath);
                     if (page != null && dlgTab != null)
                     {
@@ -1498,7 +1498,7 @@ namespace ZendaTia
             }
 
             string sPath = strTab;
-            TabPage dlgTab = GetTabPage(sPath);
+            TabPage dlgTab = FindTabPage(sPath);
             if (dlgTab == null)
             {
                 return;

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Media;
 using System.IO;
-using IxmetorView;
+using ZendaTia;
 using System.Windows.Forms.DataVisualization.Charting;
 
 namespace ZendaTia
@@ -347,7 +347,7 @@ namespace ZendaTia
             TopSplit.SetSplitPercent(75);
             MonScreen.MonSplit.SetSplitPercent(75);
 
-            foreach (IxmetorView.PageGage s in GagePageList)
+            foreach (ZendaTia.PageGage s in GagePageList)
             {
                 s.GageSplit.SetSplitPercent(75);
                 s.setDefaultColors();

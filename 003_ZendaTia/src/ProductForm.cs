@@ -1,5 +1,4 @@
-using MsdCommon;
-using MsdTextProcessing;
+using ZendaTia;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;

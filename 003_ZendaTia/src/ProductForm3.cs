@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.IO.Ports;
 using System.Drawing.Drawing2D;
-using ZylSerialPort;
+using ZendaTia;
 using System.Management;
 using Microsoft.Win32;
 

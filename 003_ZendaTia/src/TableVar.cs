@@ -576,7 +576,7 @@ namespace ZendaTia
 				string strHi = RawToDisplayStr(RowSel, ColSel, dMax);
 				string strData = RawToDisplayStr(RowSel, ColSel, RawData);
 
-				strMsg = ParentProduct.GetTabText(strTab); // Display Message
+				strMsg = ParentProduct.FindTabText(strTab); // Display Message
 				strMsg += "\nData: " + strData; 
 				strMsg += "\nRange: " + strLo + " to " + strHi; 
 				strMsg += "\nTab: " + strTab + "  Row " + RowSel.ToString() + "  Column " + ColSel.ToString() +"\n\n";

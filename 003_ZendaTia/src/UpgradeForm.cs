@@ -147,7 +147,7 @@ namespace ZendaTia
       this.ResumeLayout(false);
       this.PerformLayout();
 
-      this.Icon = ParentProduct.main_hub.MsdIcon;
+      this.Icon = ParentProduct.main_hub.IxmetorIcon;
       this.Hide();
 
     } // end of method InitializeComponent
