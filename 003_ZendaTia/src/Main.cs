@@ -115,7 +115,7 @@ namespace ZendaTia
                 if (workingDirectory.Contains("ACCEL"))
                     sFilePath += "\\ACCEL\\ACCELView";
                 else
-                    sFilePath += "\\IXMETOR\\GalroRel";
+                    sFilePath += "\\IXMETOR\\IxmetorView";
 
                 if (!Directory.Exists(sFilePath))
                     Directory.CreateDirectory(sFilePath);

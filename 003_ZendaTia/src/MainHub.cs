@@ -1614,7 +1614,7 @@ namespace ZendaTia
             string MyPath = GetViewFilePath("");
             if (Directory.Exists(MyPath))
             {
-                string ArgPath = MyPath + "\\IxmetorArgs.txt";
+                string ArgPath = MyPath + "\\IxmetorArgs.Txt";
                 if (File.Exists(ArgPath))
                 {
                     try
@@ -2114,6 +2114,7 @@ namespace ZendaTia
             }
             catch(System.Net.WebException ex)
             {
+                webDownloadDone = true;
                 if (UserRequested)
                     MessageBox.Show("Can not connect to server" + ex);
                 return false;

@@ -382,7 +382,7 @@ namespace ZendaTia
 					{
 						build_proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 						build_proc.StartInfo.FileName = "WriteLatency.exe";
-						build_proc.StartInfo.Arguments = (PnpDeviceID);
+						build_proc.StartInfo.Arguments = "\"" + PnpDeviceID + "\"";
 						build_proc.StartInfo.CreateNoWindow = false;
 						build_proc.StartInfo.UseShellExecute = true;
 						// "runas" needs UseShellExecute and starts the helper elevated, because it

@@ -40,7 +40,7 @@ namespace ZendaTia
                 }
                 else
                 {
-                    procIxmetorReview.StartInfo.FileName = Application.StartupPath + @"\..\MSD ReView\IXMETOR_ReView.exe";
+                    procIxmetorReview.StartInfo.FileName = Application.StartupPath + @"\..\IXMETOR ReView\IXMETOR_ReView.exe";
                     try
                     {
                         procIxmetorReview.Start();
