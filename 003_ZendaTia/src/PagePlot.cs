@@ -164,7 +164,7 @@ namespace ZendaTia
             ImportButton.Visible = true;
             ImportButton.MouseDown += new System.Windows.Forms.MouseEventHandler(ImportButton_MouseDown);
 
-            ButtonRenderer MyRender = new ButtonRenderer();
+            var MyRender = new ProductForm.customRenderer();
             PageStatusStrip.Renderer = MyRender;
 
             PlotSplitContainer = new SplitContainer();
@@ -3894,7 +3894,7 @@ namespace ZendaTia
             if (MyPlotVar != null)
             {
                 IDataObject data = Clipboard.GetDataObject();
-                if (data.GetDataPresent(DataFormats.Text))
+                if (data != null && data.GetDataPresent(DataFormats.Text))
                 {
                     string strFileName = (string)data.GetData(DataFormats.Text);
                     if (File.Exists(strFileName) && strFileName.EndsWith(".csv"))

@@ -225,7 +225,7 @@ namespace ZendaTia
                 }
             }
 
-            e.Graphics.DrawImage(bgimg, 0, 0);
+            if (bgimg != null) e.Graphics.DrawImage(bgimg, 0, 0);
 
             // An OverflowException while drawing traces is treated as a malformed product file:
             // the message is shown and the process exits.

@@ -629,6 +629,25 @@ namespace ZendaTia {
       }
     }  /* SavePlotTraceSelect */
 
+    /* The monitor page's line "time,value,..." goes on to the monitor plot unless it is stopped */
+    public void LiveMonitorPlot(String csv) {
+      if (MonPlot != null && !MonPlot.GetStop()) {
+        displayLiveMonitorNames();
+        MonPlot.displayMonitorData(csv);
+      }
+    }  /* LiveMonitorPlot */
+
+    /* Names the monitor plot's rows after the monitor page's data rows that have a value column */
+    public void displayLiveMonitorNames() {
+      if (MonPlot != null) {
+        List<String> names = new List<String>();
+        foreach (MonDataGui row in MonScreen.MonDataList) {
+          if (row != null && row.GetMonitorVar() != null) names.Add(row.Name);
+        }
+        MonPlot.UpdateTraceNames(names);
+      }
+    }  /* displayLiveMonitorNames */
+
     public void SaveMonPlotSelect(StreamWriter sw) {
       String buff = "";
       if (MonPlot != null && MonPlot.MonPlotList != null) {
