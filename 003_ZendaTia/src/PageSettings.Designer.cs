@@ -120,7 +120,7 @@ namespace ZendaTia {
             ImportButton.MouseDown += new MouseEventHandler(this.ImportButton_MouseDown);
 
             //make a Renderer object to customize the StatusStrip appearance
-            ButtonRenderer MyRenderButton = new ButtonRenderer();
+            var MyRenderButton = new ProductForm.customRenderer();
             //set the Renderer property of the StatusStrip 
             PageStatusStrip.Renderer = MyRenderButton;
 

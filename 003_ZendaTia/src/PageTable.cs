@@ -121,7 +121,7 @@ namespace ZendaTia
             TwoTableMathButton.Text = "";
             TwoTableMathButton.Visible = false;
             TwoTableMathButton.MouseDown += new System.Windows.Forms.MouseEventHandler(this.TwoTableMathButton_MouseDown);
-            var buttonRenderer = new ButtonRenderer();
+            var buttonRenderer = new ProductForm.customRenderer();
             this.PageStatusStrip.Renderer = buttonRenderer;
 
             this.ImportButton = new System.Windows.Forms.ToolStripButton();

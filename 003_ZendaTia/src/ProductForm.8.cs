@@ -311,6 +311,351 @@ namespace ZendaTia
 
         #endregion
 
+        #region Menu_And_Tool_Bar
+
+        private void InitProductMenu()
+        {
+            this.menuStrip2 = new System.Windows.Forms.MenuStrip();
+
+            this.OpenMenuItem = new ToolStripMenuItem("&Open...", null, this.OpenMenuItem_Click);
+            this.LoadMenuItem = new ToolStripMenuItem("&Load File to Product...", null, this.LoadFileButtonIcon_Click);
+            this.SaveMenuItem = new ToolStripMenuItem("&Save", null, this.SaveMenuItem_Click);
+            this.SaveAsMenuItem = new ToolStripMenuItem("Save &As...", null, this.SaveAsMenuItem_Click);
+            this.ImportMenuItem = new ToolStripMenuItem("&Import...", null, this.ImportMenuItem_Click);
+            this.ExportMenuItem = new ToolStripMenuItem("&Export...", null, this.ExportMenuItem_Click);
+            this.CloseMenuItem = new ToolStripMenuItem("&Close", null, this.CloseMenuItem_Click);
+            this.ExitMenuItem = new ToolStripMenuItem("E&xit", null, this.ExitMenuItem_Click);
+            this.FileMenuItem = new ToolStripMenuItem("&File", null, this.OpenMenuItem, this.LoadMenuItem, this.SaveMenuItem,
+                this.SaveAsMenuItem, this.ImportMenuItem, this.ExportMenuItem, this.CloseMenuItem, this.ExitMenuItem);
+
+            this.copyMenuItem = new ToolStripMenuItem("&Copy", null, this.copyMenuItem_Click);
+            this.pasteMenuItem = new ToolStripMenuItem("&Paste", null, this.pasteMenuItem_Click);
+            this.undoMenuItem = new ToolStripMenuItem("&Undo", null, this.undoMenuItem_Click);
+            this.redoMenuItem = new ToolStripMenuItem("&Redo", null, this.redoMenuItem_Click);
+            this.EditMenuItem = new ToolStripMenuItem("&Edit", null, this.copyMenuItem, this.pasteMenuItem, this.undoMenuItem, this.redoMenuItem);
+            // EnableTransferMenuItems switches it with the transfer items, but no code gives it a
+            // job, so it is kept out of the menus.
+            this.defaultMenuItem = new ToolStripMenuItem("&Default");
+
+            this.ConnectMenuItem = new ToolStripMenuItem("&Connect", null, this.ConnectMenuItem_Click);
+            this.SendToMenuItem = new ToolStripMenuItem("&Send To Product", null, this.SendToButtonIcon_Click);
+            this.LoadFromMenuItem = new ToolStripMenuItem("&Load From Product", null, this.LoadFromButtonIcon_Click);
+            this.CompareMenuItem = new ToolStripMenuItem("&Compare With Product", null, this.CompareMenuItem_Click);
+            this.TransferMenuItem = new ToolStripMenuItem("&Transfer", null, this.SendToMenuItem, this.LoadFromMenuItem, this.CompareMenuItem);
+            this.CommMenuItem = new ToolStripMenuItem("&Communication", null, this.ConnectMenuItem, this.TransferMenuItem);
+
+            this.RecMenuItem = new ToolStripMenuItem("&Recordings...", null, this.RecMenuItem_Click);
+            this.SelriRixMenuItem = new ToolStripMenuItem("Re&View...", null, this.SelriRixMenuItem_Click);
+            this.DataAcqMenuItem = new ToolStripMenuItem("&Data Acquisition", null, this.RecMenuItem, this.SelriRixMenuItem);
+
+            this.LargestTextMenuItem = new ToolStripMenuItem("Largest", null, this.LargestTextMenuItem_Click);
+            this.LargerTextMenuItem = new ToolStripMenuItem("Larger", null, this.LargerTextMenuItem_Click);
+            this.MediumTextMenuItem = new ToolStripMenuItem("Medium", null, this.MediumTextMenuItem_Click);
+            this.SmallerTextMenuItem = new ToolStripMenuItem("Smaller", null, this.SmallerTextMenuItem_Click);
+            this.SmallestTextMenuItem = new ToolStripMenuItem("Smallest", null, this.SmallestTextMenuItem_Click);
+            this.FontSizeMenuItem = new ToolStripMenuItem("&Text Size", null, this.LargestTextMenuItem, this.LargerTextMenuItem,
+                this.MediumTextMenuItem, this.SmallerTextMenuItem, this.SmallestTextMenuItem);
+            this.MetricMenuItem = new ToolStripMenuItem("&Metric", null, this.MetricMenuItem_Click);
+            this.EnglishMenuItem = new ToolStripMenuItem("&English", null, this.EnglishMenuItem_Click);
+            this.UnitsMenuItem = new ToolStripMenuItem("&Units", null, this.MetricMenuItem, this.EnglishMenuItem);
+            // The product definition names the user levels and shows the ones it has (Gui3AddMenuText).
+            this.UserLevel_1_MenuItem = NewUserLevelMenuItem(1);
+            this.UserLevel_2_MenuItem = NewUserLevelMenuItem(2);
+            this.UserLevel_3_MenuItem = NewUserLevelMenuItem(3);
+            this.UserLevel_4_MenuItem = NewUserLevelMenuItem(4);
+            this.UserLevel_5_MenuItem = NewUserLevelMenuItem(5);
+            this.UserLevel_6_MenuItem = NewUserLevelMenuItem(6);
+            this.UserLevel_7_MenuItem = NewUserLevelMenuItem(7);
+            this.UserLevel_8_MenuItem = NewUserLevelMenuItem(8);
+            this.UserLevel_9_MenuItem = NewUserLevelMenuItem(9);
+            this.UserLevel_10_MenuItem = NewUserLevelMenuItem(10);
+            this.UserLevel_Top_MenuItem = new ToolStripMenuItem("User &Level", null, this.UserLevel_1_MenuItem, this.UserLevel_2_MenuItem,
+                this.UserLevel_3_MenuItem, this.UserLevel_4_MenuItem, this.UserLevel_5_MenuItem, this.UserLevel_6_MenuItem,
+                this.UserLevel_7_MenuItem, this.UserLevel_8_MenuItem, this.UserLevel_9_MenuItem, this.UserLevel_10_MenuItem);
+            this.UserLevel_Top_MenuItem.Visible = false;
+            this.AlertMenuItem = new ToolStripMenuItem("&Alerts...", null, this.AlertMenuItem_Click);
+            this.MonitorPlotMenuItem = new ToolStripMenuItem("Monitor &Plot", null, this.MonitorPlotMenuItem_Click);
+            this.CrankCamMenuItem = new ToolStripMenuItem("&Crank Cam", null, this.CrankCamMenuItem_Click);
+            this.RestoreViewMenuItem = new ToolStripMenuItem("&Restore View", null, this.RestoreViewMenuItem_Click);
+            this.ViewMenuItem = new ToolStripMenuItem("&View", null, this.FontSizeMenuItem, this.UnitsMenuItem, this.UserLevel_Top_MenuItem,
+                this.AlertMenuItem, this.MonitorPlotMenuItem, this.CrankCamMenuItem, this.RestoreViewMenuItem);
+
+            // The product list is refilled each time it opens; filling it now gives it a drop-down
+            // to open.
+            this.PnWindowMenuItem = new ToolStripMenuItem("&Window");
+            this.PnWindowMenuItem.DropDownOpening += new EventHandler(this.PnWindowMenuItem_DropDownOpening);
+            LoadPnWindowDropDown();
+
+            this.HelpMenuItem = new ToolStripMenuItem("&Help", null, this.HelpMenuItem_Click);
+            this.ProductHelpMenuItem = new ToolStripMenuItem("&Product Help", null, this.ProductHelpMenuItem_Click);
+            this.BrowseHelpMenuItem = new ToolStripMenuItem("&Browse Help...", null, this.BrowseHelpMenuItem_Click);
+            this.FileUpgradeProductMenuItem = new ToolStripMenuItem("Upgrade Product From &File...", null, this.FileUpgradeProductMenuItem_Click);
+            this.WebUpgradeProductMenuItem = new ToolStripMenuItem("Check for Product &Updates...", null, this.WebUpgradeProductMenuItem_Click);
+            this.AboutMenuItem = new ToolStripMenuItem("&About", null, this.AboutMenuItem_Click);
+            this.HelpToolStripMenuItem = new ToolStripMenuItem("&Help", null, this.HelpMenuItem, this.ProductHelpMenuItem, this.BrowseHelpMenuItem,
+                this.FileUpgradeProductMenuItem, this.WebUpgradeProductMenuItem, this.AboutMenuItem);
+
+            this.menuStrip2.Items.AddRange(new ToolStripItem[] { this.FileMenuItem, this.EditMenuItem, this.CommMenuItem,
+                this.DataAcqMenuItem, this.ViewMenuItem, this.PnWindowMenuItem, this.HelpToolStripMenuItem });
+            this.menuStrip2.Name = "menuStrip2";
+            this.menuStrip2.Dock = DockStyle.Top;
+        }
+
+        private ToolStripMenuItem NewUserLevelMenuItem(int Level)
+        {
+            ToolStripMenuItem MyItem = new ToolStripMenuItem("Level " + Level.ToString(), null, this.UserLevelMenuItem_Click);
+            MyItem.Tag = Level;
+            MyItem.Visible = false;
+            return MyItem;
+        }
+
+        private void InitTopToolStrip()
+        {
+            this.TopToolStrip = new ToolStripIgnoreFocus();
+            this.TopToolStrip.Name = "TopToolStrip";
+            this.TopToolStrip.Dock = DockStyle.Top;
+            // The icons keep the standard look; the text buttons the product definition adds get
+            // the outlined one.
+            this.TopToolStrip.Renderer = new customRenderer();
+            this.SendToButtonIcon = NewToolButton("Send To Product", main_hub.PcOutImage, this.SendToButtonIcon_Click);
+            this.LoadFromButtonIcon = NewToolButton("Load From Product", main_hub.PcInImage, this.LoadFromButtonIcon_Click);
+            this.ConnectButtonIcon = NewToolButton("Connect", main_hub.ConectImage, this.ConnectButtonIcon_Click);
+            this.LoadFileButtonIcon = NewToolButton("Load File to Product", main_hub.OpenImage, this.LoadFileButtonIcon_Click);
+            this.SaveFileButtonIcon = NewToolButton("Save", main_hub.SaveImage, this.SaveMenuItem_Click);
+            this.RecordingsButtonIcon = NewToolButton("Recordings", main_hub.SdImage, this.RecMenuItem_Click);
+            this.HelpButtonIcon = NewToolButton("Help", main_hub.HelpImage, this.HelpButtonIcon_Click);
+            this.TopToolStrip.Items.AddRange(new ToolStripItem[] { this.SendToButtonIcon, this.LoadFromButtonIcon, this.ConnectButtonIcon,
+                this.LoadFileButtonIcon, this.SaveFileButtonIcon, this.RecordingsButtonIcon, this.HelpButtonIcon });
+        }
+
+        /// <summary>
+        /// An icon-only button; its text is shown as the tool tip.
+        /// </summary>
+        private ToolStripButton NewToolButton(string strText, Image MyImage, EventHandler MyClick)
+        {
+            ToolStripButton MyButton = new ToolStripButton(strText, MyImage, MyClick);
+            MyButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
+            return MyButton;
+        }
+
+        /// <summary>
+        /// Removes what the product definition added to the window besides its pages: the tool bar
+        /// buttons and the button, ball, file-select, two-table math and user-level entries.
+        /// </summary>
+        public void ToolStripButtonRemoveAll()
+        {
+            foreach (ButtonVar MyVar in ButtonVarList)
+            {
+                TopToolStrip.Items.Remove(MyVar.ToolButton);
+            }
+            ButtonVarList.Clear();
+            BallVarList.Clear();
+            FileSelectVarList.Clear();
+            TwoTableMathList.Clear();
+            UserLevelList.Clear();
+            TabUserLevelList.Clear();
+            UserLevel_Top_MenuItem.Visible = false;
+            foreach (ToolStripItem MyItem in UserLevel_Top_MenuItem.DropDownItems)
+            {
+                MyItem.Visible = false;
+            }
+        }
+
+        /// <summary>
+        /// True while one of the menus is dropped down (the pages hold back their tool tips then).
+        /// </summary>
+        public bool ProductMenuOpen()
+        {
+            foreach (ToolStripMenuItem MyItem in menuStrip2.Items)
+            {
+                if (MyItem.DropDown.Visible)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void UserLevelMenuCheckMark()
+        {
+            foreach (ToolStripMenuItem MyItem in UserLevel_Top_MenuItem.DropDownItems)
+            {
+                MyItem.Checked = ((int)MyItem.Tag == GuiUserLevel);
+            }
+        }
+
+        /// <summary>
+        /// Back to the default text size (Medium), for every window as the text size items do.
+        /// </summary>
+        public void SetDefaultFont()
+        {
+            main_hub.SetFontSize(Enums.text_sizes.TEXT_SIZE_MEDIUM);
+        }
+
+        public void ShowProductLabel()
+        {
+            this.Text = "P/N " + GetProductPn() + "  " + GetProductDesc() + "  S/N " + GetProductSn();
+        }
+
+        private void OpenMenuItem_Click(object sender, EventArgs e)
+        {
+            string strPath = main_hub.UserFileOpen(GetProductPn(), LastProductPath);
+            if (strPath.Length > 0)
+            {
+                LastProductPath = strPath;
+                SaveProductIni();
+            }
+        }
+
+        private void SaveMenuItem_Click(object sender, EventArgs e)
+        {
+            // Data read from the product has no file yet, so saving it asks for a name.
+            if (FileGuiName.Length > 0)
+            {
+                SaveMffFile();
+            }
+            else
+            {
+                FileSaveAs();
+            }
+        }
+
+        private void SaveAsMenuItem_Click(object sender, EventArgs e)
+        {
+            FileSaveAs();
+        }
+
+        private void ImportMenuItem_Click(object sender, EventArgs e)
+        {
+            FileImportClick();
+        }
+
+        private void ExportMenuItem_Click(object sender, EventArgs e)
+        {
+            string strLabel = FindTabText(MainSelectedTab()) + " ";
+            foreach (Control MyPage in SelectedPages())
+            {
+                string strCsv = "";
+                if (MyPage is PageSettings MySettings) strCsv = MySettings.GetExportSettings();
+                if (MyPage is PageTable MyTable) strCsv = MyTable.GetExportTable();
+                if (MyPage is PagePlot MyPlot) strCsv = MyPlot.GetExportPlot();
+                if (strCsv.Length > 0)
+                {
+                    FileExport(strCsv, strLabel);
+                }
+            }
+        }
+
+        private void CloseMenuItem_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void ExitMenuItem_Click(object sender, EventArgs e)
+        {
+            main_hub.TryExitAll();
+        }
+
+        /// <summary>
+        /// The pages on the selected tab: settings, table, plot or notes.
+        /// </summary>
+        private System.Collections.IEnumerable SelectedPages()
+        {
+            TabPage MyTab = FindTabPage(MainSelectedTab());
+            if (MyTab == null)
+            {
+                return new Control[0];
+            }
+            return MyTab.Controls;
+        }
+
+        private void copyMenuItem_Click(object sender, EventArgs e)
+        {
+            foreach (Control MyPage in SelectedPages())
+            {
+                if (MyPage is PageTable MyTable) MyTable.CopySelectedCells();
+                if (MyPage is PagePlot MyPlot) MyPlot.CopyTrace();
+            }
+        }
+
+        private void pasteMenuItem_Click(object sender, EventArgs e)
+        {
+            foreach (Control MyPage in SelectedPages())
+            {
+                if (MyPage is PageTable MyTable) MyTable.PasteSelectedCells();
+                if (MyPage is PagePlot MyPlot) MyPlot.PastePlotTrace();
+            }
+        }
+
+        private void undoMenuItem_Click(object sender, EventArgs e)
+        {
+            foreach (Control MyPage in SelectedPages())
+            {
+                if (MyPage is PageSettings MySettings) MySettings.UndoSetting();
+                if (MyPage is PageTable MyTable) MyTable.UndoTable();
+                if (MyPage is PagePlot MyPlot) MyPlot.UndoPlot();
+            }
+        }
+
+        private void redoMenuItem_Click(object sender, EventArgs e)
+        {
+            foreach (Control MyPage in SelectedPages())
+            {
+                if (MyPage is PageSettings MySettings) MySettings.RedoSetting();
+                if (MyPage is PageTable MyTable) MyTable.RedoTable();
+                if (MyPage is PagePlot MyPlot) MyPlot.RedoPlot();
+            }
+        }
+
+        /// <summary>
+        /// Reads the product's data back with VerifyFlag set, so it is compared with the window's
+        /// instead of taken; differences show in VerifyBox.
+        /// </summary>
+        private void CompareMenuItem_Click(object sender, EventArgs e)
+        {
+            ReqProductData = true;
+            VerifyFlag = true;
+        }
+
+        private void RecMenuItem_Click(object sender, EventArgs e)
+        {
+            RequestDAQ();
+        }
+
+        private void SelriRixMenuItem_Click(object sender, EventArgs e)
+        {
+            main_hub.LaunchIxmetorReview();
+        }
+
+        private void MetricMenuItem_Click(object sender, EventArgs e)
+        {
+            SelectLanguage(select_language.LANGUAGE_METRIC);
+        }
+
+        private void EnglishMenuItem_Click(object sender, EventArgs e)
+        {
+            SelectLanguage(select_language.LANGUAGE_ENGLISH);
+        }
+
+        private void SelectLanguage(select_language MyLanguage)
+        {
+            LangSelect = MyLanguage;
+            MetricMenuItem.Checked = !IsEnglish();
+            EnglishMenuItem.Checked = IsEnglish();
+            ShowGuiLang();
+            SaveProductIni();
+        }
+
+        /// <summary>
+        /// The next tick's UserLevel() takes the new level and rebuilds the pages for it.
+        /// </summary>
+        private void UserLevelMenuItem_Click(object sender, EventArgs e)
+        {
+            RequestedUserLevel = (int)((ToolStripItem)sender).Tag;
+        }
+
+        #endregion
+
         /// <summary>
         /// Initialization/closing functions
         /// </summary>
@@ -975,6 +1320,7 @@ namespace ZendaTia
             // Initialise tab controllers
             this.TabCtlTop.Name = "TabControl";
             this.TopSplit.Panel1.Controls.Add(this.TabCtlTop);
+            this.TabCtlTop.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.TabCtlTop_DrawItem);
             this.TabCtlTop.Dock = System.Windows.Forms.DockStyle.Fill;
             this.TabCtlTop.Location = new System.Drawing.Point(0, 0);
             this.TabCtlTop.SelectedIndex = 0;
@@ -1046,6 +1392,52 @@ namespace ZendaTia
         #endregion
 
         #region Utility
+
+        /// <summary>
+        /// Each tick: lets every page do its periodic work (build its grid once, show new data,
+        /// errors, tool tips).
+        /// </summary>
+        private void ProcessGui()
+        {
+            foreach (PageSettings MyPage in SettingsPageList)
+            {
+                MyPage.AdjustGui();
+            }
+            foreach (PageTable MyPage in TablePageList)
+            {
+                MyPage.AdjustGui();
+            }
+            foreach (PagePlot MyPage in PlotPageList)
+            {
+                MyPage.AdjustGui();
+            }
+            foreach (PageNotes MyPage in NotesPageList)
+            {
+                MyPage.AdjustGui();
+            }
+            foreach (PageGage MyPage in GagePageList)
+            {
+                MyPage.AdjustGui();
+            }
+            MonScreen.AdjustGui();
+        }
+
+        /// <summary>
+        /// The number after the prefix in the first comma item that starts with it and has a
+        /// number there: "T5,B3" with prefix "B" gives 3. No such item gives 0.
+        /// </summary>
+        public int DecodePrefixCode(string Buff, string strPrefix)
+        {
+            int Code = 0;
+            foreach (string strItem in Buff.Split(','))
+            {
+                if (strItem.StartsWith(strPrefix) && int.TryParse(strItem.Substring(strPrefix.Length), out Code))
+                {
+                    break;
+                }
+            }
+            return Code;
+        }
 
         /// <summary>
         /// Draws a black double outline on text-only buttons. The two offset outlines give a
