@@ -403,6 +403,17 @@ namespace ZendaTia
             }
             
         }
+
+        // Log playback: decodes the lines of LogPlayBackList up to TargetTime, from where the
+        // last call stopped (TargetIndex; 0 starts again from the first line).
+        public void RunToTargetTime(DateTime TargetTime)
+        {
+            while ((TargetIndex < LogPlayBackList.Count) && (LogPlayBackList[TargetIndex].BlockTime <= TargetTime))
+            {
+                DecodePgn(LogPlayBackList[TargetIndex].BlockData, false);
+                TargetIndex++;
+            }
+        }
         public void DaqReqFileXfer(string Buff)
         {
             LastDaqReqFileName = "";
