@@ -931,6 +931,37 @@ namespace ZendaTia {
                 main_hub.ShowCatchMsg("LaunchSelriRix().  " + ex.Message);
             }
         }
+
+        public void DaqEraseRecordings() {
+            ProductSendReq(ReqFlag.REQ_DAQ_ERASE_ALL);
+        }
+
+        public void Mff3DecodeBlueTooth(string Buff) {
+            // Group 0B replies. A request 0B01;0;NN; is answered by code NN, a command by the code
+            // after it (as 050C/050D, 0510/0511):
+            //   0B01;0;01; scan      -> 0B01;<n>,<mac>,<name>; per device seen, then 0B04;0;
+            //   0B01;0;02; paired    -> 0B02;<n>,<mac>,<name>; per paired device, then 0B03;0;
+            //   0B01;0;03; unpair    -> 0B03;0; (the paired list, now empty)
+            //   0B06;<mac>; pair     -> 0B07;<0 paired, else error code>;
+            //   0B08;<00|01>; radio  -> 0B09;<0 off, 1 on>;
+            // The product also sends 0B09 by itself when its Bluetooth button is pressed.
+            if (Buff.StartsWith("H") && Buff.Length > 9) {
+                int Group = 0;
+                int Code = 0;
+                int.TryParse(Buff.Substring(5, 2), NumberStyles.HexNumber, null, out Group);
+                int.TryParse(Buff.Substring(7, 2), NumberStyles.HexNumber, null, out Code);
+                if (Group == (int)temp_msg_group.MSG_BLUETOOTH) {
+                    switch (Code) {
+                        case 0x01: BlueToothBox.BtScanData(Buff); break;
+                        case 0x02: BlueToothBox.BTPairData(Buff); break;
+                        case 0x03: BlueToothBox.BTPairEnd(Buff); break;
+                        case 0x04: BlueToothBox.BtScanEnd(Buff); break;
+                        case 0x07: BlueToothBox.BTPairResult(Buff); break;
+                        case 0x09: BlueToothBox.BTEnableResult(Buff); break;
+                    }
+                }
+            }
+        }
     }
 
 }

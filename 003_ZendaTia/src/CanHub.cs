@@ -5,10 +5,18 @@ using System.Windows.Forms;
 using System.Runtime;
 using System.IO.Ports;
 using System.IO;
+using System.Collections.Generic;
+using System.Globalization;
 
 namespace ZendaTia
 {
-    public class CanMain
+    /// <summary>
+    /// The PCAN-USB adapter on a J1939 bus: finds the product nodes (address claims) for
+    /// main_hub.CanAddressQue and carries their text lines, which PortControl reads and writes for
+    /// the CANxx ports, on the proprietary A PGN (0xEF00), through J1939 transport when longer than
+    /// 8 bytes.
+    /// </summary>
+    public class CanHub
     {
         // constants
         private const byte MY_SA = 0xF9;                                // this application address
@@ -31,7 +39,15 @@ namespace ZendaTia
         private bool can_init;
         private bool memory_response;
         private uint product_edcp;
-        private j1939tp j1939_tp;
+        private j1939tp j1939_tp;                   // transmit session
+        private j1939tp j1939_rx;                   // receive session of the text lines sent to MY_SA
+        private MainHub main_hub;
+        private Thread rx_thread;
+        private Thread tx_thread;
+        private string RxText = "";
+        private object _mutex_rx_text = new object();
+        private List<int> FoundAddrList = new List<int>();
+        private int DiscoveryTics;
         private String FilePath = "";
 
 
@@ -43,28 +59,171 @@ namespace ZendaTia
 
         public int ModuleAddr = 0x80;                               // default module address is 128
         /// <summary>
-        /// The constructor starts both threads at once; they run until their exit flags are set.
+        /// The constructor starts both threads at once; they run until ShutDown sets their exit
+        /// flags. They are background threads, so they never keep the process alive.
         /// </summary>
-        private CanMain(MainHub MyMainHub)
+        public CanHub(MainHub MyMainHub)
         {
+            main_hub = MyMainHub;
+            j1939_tp = new j1939tp();
+            j1939_rx = new j1939tp();
+
             // check for the required CAN driver DLL file
             CheckForDLL();
 
             // start the receiver thread
-            Thread RxThread = new Thread(this.RxThread);
-            RxThread.Priority = ThreadPriority.AboveNormal;
-            RxThread.Start();
+            rx_thread = new Thread(this.RxThread);
+            rx_thread.Priority = ThreadPriority.AboveNormal;
+            rx_thread.IsBackground = true;
+            rx_thread.Start();
 
             // start the transmitter thread
-            Thread TxThread = new Thread(this.TxThread);
-            TxThread.Priority = ThreadPriority.Highest;
-            TxThread.Start();
+            tx_thread = new Thread(this.TxThread);
+            tx_thread.Priority = ThreadPriority.Highest;
+            tx_thread.IsBackground = true;
+            tx_thread.Start();
         }
 
-        // Check for existance of the required DLL
+        public void ShutDown()
+        {
+            rx_thread_exit = true;
+            tx_thread_exit = true;
+            rx_thread.Join();
+            tx_thread.Join();
+            if (can_init)
+                Peak.Can.Light.PCAN_USB.Close();
+            can_init = false;
+        }
+
+        /// <summary>
+        /// Every 100 ms. A request-to-send with no clear-to-send after 1250 ms (J1939 T3) is
+        /// aborted, so the next line can go. Once a second while PCAN is on, the nodes that
+        /// answered the last address request are published and every node is asked again.
+        /// </summary>
+        public void TicTimer()
+        {
+            if ((j1939_tp.state == 3) && (DateTime.Now > j1939_tp.timestamp.AddMilliseconds(1250)))
+            {
+                j1939_tp.state = 0;
+                SendTpAbort(j1939_tp.da, j1939_tp.pgn);
+            }
+            if (can_init && main_hub.EnablePcanFlag && (++DiscoveryTics >= 10))
+            {
+                DiscoveryTics = 0;
+                lock (FoundAddrList)
+                {
+                    main_hub.CanAddressQue.Enqueue(FoundAddrList);
+                    FoundAddrList.Clear();
+                }
+                // Request (PGN 0xEA00) to all (0xFF) for the Address Claimed PGN 0x00EE00
+                j1939msg txmsg = new j1939msg();
+                txmsg.prio = 0x18;
+                txmsg.pgn = 0xEA00;
+                txmsg.da = 0xFF;
+                txmsg.sa = MY_SA;
+                txmsg.dlc = 3;
+                txmsg.data[0] = 0x00;
+                txmsg.data[1] = 0xEE;
+                txmsg.data[2] = 0x00;
+                TransmitJ1939(txmsg);
+            }
+        }
+
+        /// <summary>
+        /// The text received from the product nodes since the last call.
+        /// </summary>
+        public string canReadSerial()
+        {
+            lock (_mutex_rx_text)
+            {
+                string strText = RxText;
+                RxText = "";
+                return strText;
+            }
+        }
+
+        /// <summary>
+        /// Sends one product line to the node its header names ("HF9<node>...", or "H<node>F9..."
+        /// in group 07). False while the adapter is down or a transport session is still sending,
+        /// and the caller tries again.
+        /// </summary>
+        public bool canSendSerial(string strLine)
+        {
+            int da = ModuleAddr;
+            if (strLine.Length >= 5)
+            {
+                string strAddr = (strLine.Substring(1, 2) == "F9") ? strLine.Substring(3, 2) : strLine.Substring(1, 2);
+                if (!int.TryParse(strAddr, NumberStyles.HexNumber, null, out da))
+                    da = ModuleAddr;
+            }
+            j1939msg txmsg = new j1939msg();
+            txmsg.prio = 0x18;
+            txmsg.pgn = 0xEF00;                     // proprietary A
+            txmsg.da = (byte)da;
+            txmsg.sa = MY_SA;
+            txmsg.data = Encoding.Default.GetBytes(strLine);
+            txmsg.dlc = (ushort)txmsg.data.Length;
+            // each CANxx port sends from its own thread, and there is one transmit session
+            lock (j1939_tp)
+            {
+                if (!can_init || (j1939_tp.state != 0))
+                    return false;
+                TransmitJ1939(txmsg);
+            }
+            return true;
+        }
+
+        private void AddRxText(byte[] bytes, int count)
+        {
+            lock (_mutex_rx_text)
+            {
+                RxText += Encoding.Default.GetString(bytes, 0, count);
+            }
+        }
+
+        // A TP.DT packet of a session to MY_SA: packet n fills bytes (n-1)*7 to (n-1)*7+6, and the
+        // last one is acknowledged and completes the line.
+        private void RxLinePacket(j1939msg rxmsg)
+        {
+            int pkt_no = rxmsg.data[0];
+            if ((pkt_no < 1) || (pkt_no > j1939_rx.exp_packets))
+                return;
+            for (int i = 1; i < 8; i++)
+            {
+                int index = (pkt_no - 1) * 7 + i - 1;
+                if (index < j1939_rx.MffData.Length)
+                    j1939_rx.MffData[index] = rxmsg.data[i];
+            }
+            if (pkt_no == j1939_rx.exp_packets)
+            {
+                SendAckTp(rxmsg, j1939_rx);
+                AddRxText(j1939_rx.MffData, j1939_rx.exp_bytes);
+            }
+        }
+
+        private void SendTpAbort(byte da, ushort pgn)
+        {
+            j1939msg txmsg = new j1939msg();
+            txmsg.prio = 0x18;
+            txmsg.pgn = 0xEC00;
+            txmsg.da = da;
+            txmsg.sa = MY_SA;
+            txmsg.dlc = 8;
+            txmsg.data[0] = 0xFF;                   // connection abort
+            txmsg.data[1] = 0x03;                   // reason: timeout
+            txmsg.data[2] = 0xFF;
+            txmsg.data[3] = 0xFF;
+            txmsg.data[4] = 0xFF;
+            txmsg.data[5] = (byte)pgn;
+            txmsg.data[6] = (byte)(pgn >> 8);
+            txmsg.data[7] = 0x00;
+            TransmitJ1939(txmsg);
+        }
+
+        // Check for existance of the required DLL (the adapter wrapper; its stand-in in stubs/PCAN)
         private void CheckForDLL()
         {
-            String path = Application.StartupPath + @"\PCAN_USB.dll";
+            String path = Path.Combine(Application.StartupPath, "Peak.Can.Light.dll");
             if (!File.Exists(@path))
                 MessageBox.Show("Missing file " + path);
         }
@@ -84,20 +243,20 @@ namespace ZendaTia
 
         private void RxThread()
         {
-            rx_thread_exit = false;
             while (!rx_thread_exit)
             {
                 // initialize CAN if not initialized
                 if (can_init == false)
                 {
                     // Init runs on every loop pass until it returns zero, so an absent adapter is
-                    // retried every 5 ms with no message; the success box is shown only on the
-                    // pass that succeeds.
+                    // retried every 5 ms with no message; the success is logged only on the pass
+                    // that succeeds.
                     uint status = Peak.Can.Light.PCAN_USB.Init(20, 1);     // baud rate register value, extended frames
                     if (status == 0)
                     {
                         can_init = true;
-                        MessageBox.Show("CAN Initialized");
+                        string strLog = "Note_CAN, " + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff") + "         ";
+                        main_hub.AddToLogQue(strLog.Substring(0, 39) + "CAN Initialized\n");
                     }
                     else can_init = false;
                 }
@@ -199,6 +358,8 @@ namespace ZendaTia
                         }
                         else if (rxmsg.data[0] == 16)   // RTS packet
                         {
+                            j1939_rx.exp_bytes = (ushort)(rxmsg.data[1] | (rxmsg.data[2] << 8));
+                            j1939_rx.exp_packets = rxmsg.data[3];
                             // Send CTS message
                             SendCTS(rxmsg);
                         }
@@ -228,13 +389,28 @@ namespace ZendaTia
                         // arrives, whatever order the earlier ones came in.
                         if (pkt_no == j1939_tp.exp_packets)
                         {
-                            SendAckTp(rxmsg);
+                            SendAckTp(rxmsg, j1939_tp);
                             // The version text ends at the first newline. If none is found the
                             // copy length stays 1, so only the first byte is kept.
                             byte[] trimmedBytes = CopyToMatch(j1939_tp.MffData, '\n');
                             String MyString = Encoding.Default.GetString(trimmedBytes);
                             strMffReply = MyString;
                         }
+                    }
+                    if (rxmsg.da == MY_SA)
+                        RxLinePacket(rxmsg);
+                    break;
+
+                case 0xEF00:    // proprietary A: a product line of up to 8 bytes in one frame
+                    if (rxmsg.da == MY_SA)
+                        AddRxText(rxmsg.data, rxmsg.dlc);
+                    break;
+
+                case 0xEE00:    // Address Claimed: a node at address sa
+                    lock (FoundAddrList)
+                    {
+                        if ((rxmsg.sa < 0xFE) && !FoundAddrList.Contains(rxmsg.sa))
+                            FoundAddrList.Add(rxmsg.sa);
                     }
                     break;
 
@@ -258,7 +434,7 @@ namespace ZendaTia
 
             txmsg.prio = 0x18;
             txmsg.pgn = 0xEC00;
-            txmsg.da = (byte)(ModuleAddr);           // send it to this specific destination
+            txmsg.da = rxmsg.sa;                     // back to the sender of the RTS
             txmsg.sa = MY_SA;
             txmsg.dlc = 8;
             txmsg.data[0] = 0x11;
@@ -273,20 +449,19 @@ namespace ZendaTia
             TransmitJ1939(txmsg);
         }
 
-        private void SendAckTp(j1939msg rxmsg)
+        private void SendAckTp(j1939msg rxmsg, j1939tp tp)
         {
             j1939msg txmsg = new j1939msg();
 
             txmsg.prio = 0x18;
             txmsg.pgn = 0xEC00;
-            txmsg.da = (byte)(ModuleAddr);           // send it to this specific destination
+            txmsg.da = rxmsg.sa;                     // back to the sender of the data
             txmsg.sa = MY_SA;
             txmsg.dlc = 8;
             txmsg.data[0] = 0x13;
-            // The acknowledgement reports only the low size byte, since data[2] is fixed at zero.
-            txmsg.data[1] = (byte)(j1939_tp.exp_bytes);           // Total Message Size 
-            txmsg.data[2] = 0x00;
-            txmsg.data[3] = (byte)j1939_tp.exp_packets;                    // number of packets
+            txmsg.data[1] = (byte)(tp.exp_bytes);           // Total Message Size 
+            txmsg.data[2] = (byte)(tp.exp_bytes >> 8);
+            txmsg.data[3] = (byte)tp.exp_packets;                    // number of packets
             txmsg.data[4] = 0xff;                    // obsolete els
             txmsg.data[5] = 0x00;                    // PGN LSB
             txmsg.data[6] = 0xEF;                    // PGN MID
@@ -296,7 +471,6 @@ namespace ZendaTia
 
         private void TxThread()
         {
-            tx_thread_exit = false;
             while (!tx_thread_exit)
             {
                 // check for j1939 TP messages
