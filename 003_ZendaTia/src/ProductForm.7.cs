@@ -1387,5 +1387,105 @@ namespace ZendaTia
 				if(tabDst != null) SrcPage.TwoTableButtonOn(tabDst.Text);
 			}
 		}
+
+		/// <summary>
+		/// The table page's "Export to" button: TableMathSeq carries the page's table onto the
+		/// destination of its two-table link on the next ticks.
+		/// </summary>
+		public void StartTwoTableMath(PageTable SrcPage)
+		{
+			foreach(cTwoTableMath myTwo in TwoTableMathList)
+			{
+				if(FindTablePage(myTwo.strSrcTable) == SrcPage)
+				{
+					ActiveTableMath = myTwo;
+					TableMathPage = SrcPage;
+					SeqCount = 0;
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs each tick. Step 0 waits for an idle link, carries the source onto the destination
+		/// and marks the destination changed; step 1 waits, while connected, until that change has
+		/// gone out. Table polling is held off while TableMathPage is set.
+		/// </summary>
+		public void TableMathSeq()
+		{
+			if(TableMathPage == null || !XferIdle) return;
+			if(SeqCount == 0)
+			{
+				TableVar SrcTable = FindTableVar(ActiveTableMath.strSrcTable);
+				TableVar DstTable = FindTableVar(ActiveTableMath.strDstTable);
+				if(SrcTable != null && DstTable != null)
+				{
+					CopyTwoTable(SrcTable, DstTable);
+					DataChange(DstTable.Id, 0, 0);
+					ReqShowAllGui = true;
+				}
+				SeqCount = 1;
+			}
+			else if(!ProductConnected || ReqXferDirty == 0)
+			{
+				TableMathPage = null;
+				ActiveTableMath = null;
+			}
+		}
+
+		/// <summary>
+		/// Each destination cell takes the source's value at the destination's own axis point: its
+		/// column's X axis value and its row's Y axis value are found on the source's X and Y axes
+		/// and the four source cells around them are blended (bilinear). Points outside the
+		/// source's axes take its edge, and tables with the same axes are copied cell for cell.
+		/// All values are raw.
+		/// </summary>
+		private void CopyTwoTable(TableVar SrcTable, TableVar DstTable)
+		{
+			List2D SrcData = SrcTable.GetTableRawData();
+			List2D DstData = DstTable.GetTableRawData();
+			List<double> SrcX = TableAxisRaw(SrcTable, SrcData, true);
+			List<double> SrcY = TableAxisRaw(SrcTable, SrcData, false);
+			List<double> DstX = TableAxisRaw(DstTable, DstData, true);
+			List<double> DstY = TableAxisRaw(DstTable, DstData, false);
+			int SrcRow, SrcCol;
+			double RowFrac, ColFrac;
+			for(int r = 1; r <= DstTable.GetRowCnt(); r++)
+			{
+				AxisSpan(SrcY, DstY[r], out SrcRow, out RowFrac);
+				for(int c = 1; c <= DstTable.GetColCnt(); c++)
+				{
+					AxisSpan(SrcX, DstX[c], out SrcCol, out ColFrac);
+					double Lo = SrcData.GetCell(SrcRow, SrcCol) * (1 - ColFrac) + SrcData.GetCell(SrcRow, SrcCol + 1) * ColFrac;
+					double Hi = SrcData.GetCell(SrcRow + 1, SrcCol) * (1 - ColFrac) + SrcData.GetCell(SrcRow + 1, SrcCol + 1) * ColFrac;
+					DstData.SetCell(r, c, Lo * (1 - RowFrac) + Hi * RowFrac);
+				}
+			}
+			DstTable.SetTableRawData(DstData);
+		}
+
+		// Raw axis values from index 1 (slot 0 unused): the table's axis variable when it has one,
+		// else its own header row (X) or header column (Y).
+		private List<double> TableAxisRaw(TableVar MyTable, List2D MyData, bool IsX)
+		{
+			AxisVar MyAxis = FindAxisVar(IsX ? MyTable.GetColAxisId() : MyTable.GetRowAxisId());
+			if(MyAxis != null) return MyAxis.GetAxisRawData();
+			List<double> MyList = new List<double>();
+			int Cnt = IsX ? MyTable.GetColCnt() : MyTable.GetRowCnt();
+			for(int i = 0; i <= Cnt; i++) MyList.Add(IsX ? MyData.GetCell(0, i) : MyData.GetCell(i, 0));
+			return MyList;
+		}
+
+		// Where Value lies on an ascending axis: the cell at or below it and the fraction (0 to 1,
+		// held at the ends) of the way to the next cell.
+		private void AxisSpan(List<double> Axis, double Value, out int Cell, out double Frac)
+		{
+			int Cnt = Axis.Count - 1;
+			Cell = 1;
+			Frac = 0.0;
+			while(Cell < Cnt - 1 && Value >= Axis[Cell + 1]) Cell++;
+			if(Cell < Cnt && Axis[Cell + 1] != Axis[Cell])
+				Frac = Math.Max(0.0, Math.Min(1.0, (Value - Axis[Cell]) / (Axis[Cell + 1] - Axis[Cell])));
+		}
 	}
 }
