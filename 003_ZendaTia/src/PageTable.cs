@@ -2214,7 +2214,7 @@ namespace ZendaTia
             }
         }
 
-        private void ChartButton_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+        internal void ChartButton_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             if (ChartButton.Text.Contains("Hide"))
                 ChartButton_On(false);

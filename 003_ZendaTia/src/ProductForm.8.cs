@@ -377,8 +377,9 @@ namespace ZendaTia
             this.MonitorPlotMenuItem = new ToolStripMenuItem("Monitor &Plot", null, this.MonitorPlotMenuItem_Click);
             this.CrankCamMenuItem = new ToolStripMenuItem("&Crank Cam", null, this.CrankCamMenuItem_Click);
             this.RestoreViewMenuItem = new ToolStripMenuItem("&Restore View", null, this.RestoreViewMenuItem_Click);
+            this.WireFrame_MenuItem = new ToolStripMenuItem("&WireFrame", null, this.WireFrame_MenuItem_Click);
             this.ViewMenuItem = new ToolStripMenuItem("&View", null, this.FontSizeMenuItem, this.UnitsMenuItem, this.UserLevel_Top_MenuItem,
-                this.AlertMenuItem, this.MonitorPlotMenuItem, this.CrankCamMenuItem, this.RestoreViewMenuItem);
+                this.AlertMenuItem, this.MonitorPlotMenuItem, this.CrankCamMenuItem, this.WireFrame_MenuItem, this.RestoreViewMenuItem);
 
             // The product list is refilled each time it opens; filling it now gives it a drop-down
             // to open.
@@ -615,6 +616,17 @@ namespace ZendaTia
         {
             ReqProductData = true;
             VerifyFlag = true;
+        }
+
+        /// <summary>
+        /// Shows or hides the 3D view of the table on the selected tab, as its 3D button does.
+        /// </summary>
+        private void WireFrame_MenuItem_Click(object sender, EventArgs e)
+        {
+            foreach (Control MyPage in SelectedPages())
+            {
+                if (MyPage is PageTable MyTable) MyTable.ChartButton_MouseDown(null, null);
+            }
         }
 
         private void RecMenuItem_Click(object sender, EventArgs e)
