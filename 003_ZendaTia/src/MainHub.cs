@@ -491,7 +491,7 @@ namespace ZendaTia
         {
             try
             {
-                string MyPath = Application.StartupPath + "\\images\\";
+                string MyPath = Path.Combine(Application.StartupPath, "images") + Path.DirectorySeparatorChar;
                 AboutImage = Image.FromFile(MyPath + "ixmetor_about.gif");
                 BezelImage = Image.FromFile(MyPath + "bezel5.gif");
                 NeedleImage = Image.FromFile(MyPath + "Needle2.gif");
@@ -1801,7 +1801,7 @@ namespace ZendaTia
             catch { }
         }
 
-        private string[] GetSortedLogFiles()
+        public string[] GetSortedLogFiles()
         {
             string[] SortedList = new string[0];
             string MyPath = GetViewFilePath("Log");

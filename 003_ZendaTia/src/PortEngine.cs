@@ -75,7 +75,9 @@ namespace ZendaTia
             {
             // Raises the system timer resolution to 1 ms so the Sleep(1) loops here and in the
             // port threads run close to 1 ms. It is paired with timeEndPeriod(1) on exit.
-            timeBeginPeriod(1);
+            // winmm.dll is Windows only.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                timeBeginPeriod(1);
             PortCtlList = new List<PortControl>();
             while (!StopPortEngineThread)
                 {
@@ -95,7 +97,8 @@ namespace ZendaTia
                 }
             Thread.Sleep(100);
             PortCtlList.Clear();
-            timeEndPeriod(1);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                timeEndPeriod(1);
             }
 
         private void LoadXmitQue()
