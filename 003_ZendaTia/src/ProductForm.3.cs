@@ -1546,6 +1546,517 @@ namespace ZendaTia
             }
         }
 
+        // ------------------------------------------------------------------
+        // The variable lines: each builds its variable from the whole line.
+        private void Gui3EnableVariable(string Buff)
+        {
+            EnableVarList.Add(new EnableVar(Buff, this));
+        }
+
+        private void Gui3TextVariable(string Buff)
+        {
+            TextVarList.Add(new TextVar(Buff, this));
+        }
+
+        private void Gui3MonVariable(string Buff)
+        {
+            MonitorVarList.Add(new MonitorVar(Buff, this));
+        }
+
+        private void Gui3SettingsVar(string Buff)
+        {
+            SettingsVarList.Add(new SettingVar(Buff, this));
+        }
+
+        // Codes 0x12, 0x22 and 0x2C are the table formats A, B and C; TableVar reads the code.
+        private void Gui3TableVariable(string Buff)
+        {
+            TableVarList.Add(new TableVar(Buff, this));
+        }
+
+        private void Gui3TableVariableB(string Buff)
+        {
+            TableVarList.Add(new TableVar(Buff, this));
+        }
+
+        private void Gui3TableVariableC(string Buff)
+        {
+            TableVarList.Add(new TableVar(Buff, this));
+        }
+
+        private void Gui3PlotVariable(string Buff)
+        {
+            PlotVarList.Add(new PlotVar(Buff, this));
+        }
+
+        private void Gui3GridVariable(string Buff)
+        {
+            GridVarList.Add(new GridVar(Buff, this));
+        }
+
+        private void Gui3BallVariable(string Buff)
+        {
+            BallVarList.Add(new BallVar(Buff, this));
+        }
+
+        private void Gui3AxisVariable(string Buff)
+        {
+            AxisVarList.Add(new AxisVar(Buff, this));
+        }
+
+        private void Gui3FileSelectVariable(string Buff)
+        {
+            FileSelectVarList.Add(new FileSelectVar(Buff, this));
+        }
+
+        // ------------------------------------------------------------------
+        // 22; plot Id; trace name; math; ; enable; help   The math trace takes the next trace number.
+        private void Gui3PlotMathTrace(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            PlotVar plot = (strA.Length > 1) ? FindPlotVar(strA[1]) : null;
+            if (plot != null)
+            {
+                int TraceNumber = 1;
+                foreach (TraceVar tr in plot.TraceList)
+                {
+                    if (tr.trace_number >= TraceNumber)
+                    {
+                        TraceNumber = tr.trace_number + 1;
+                    }
+                }
+                plot.AddMathTrace(Buff, TraceNumber);
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 23; monitor variable; arc math A; arc math B; F or B
+        private void Gui3GageArc(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            if (strA.Length > 4)
+            {
+                MonitorVar mon = FindMonitorVar(strA[1]);
+                if (mon != null)
+                {
+                    mon.AddGageArc(strA[2], strA[3], strA[4]);
+                }
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 27; plot Id; raw X; text
+        private void Gui3PlotRefLine(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            PlotVar plot = (strA.Length > 1) ? FindPlotVar(strA[1]) : null;
+            if (plot != null)
+            {
+                plot.AddRefLine(Buff);
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 28; plot Id; setting whose value is the trace row to highlight
+        private void Gui3PlotTraceHighLight(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            PlotVar plot = (strA.Length > 2) ? FindPlotVar(strA[1]) : null;
+            if (plot != null)
+            {
+                plot.strSettingHighLight = strA[2];
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 29; button Id; text list; help   A text button on the tool bar; a click asks the
+        // product for the button ("0C01;Id;"), and its 0C reply sets the value shown.
+        private void Gui3ButtonVar(string Buff)
+        {
+            ToolStripButton MyButton = new ToolStripButton();
+            ButtonVar MyVar = new ButtonVar(Buff, MyButton, this);
+            MyButton.DisplayStyle = ToolStripItemDisplayStyle.Text;
+            MyButton.Text = MyVar.get_display_text();
+            MyButton.ToolTipText = GetHelpText(MyVar.strHelp);
+            MyButton.Click += (sender, e) => ProductSendPgn("0C01;" + MyVar.Id + ";");
+            ButtonVarList.Add(MyVar);
+            TopToolStrip.Items.Add(MyButton);
+        }
+
+        // ------------------------------------------------------------------
+        // Group 0C: "0Cxx;button Id;value (hex);"
+        private void Mff3DecodeToolButton(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            ButtonVar MyVar = (strA.Length > 2) ? FindButtonVar(strA[1]) : null;
+            if (MyVar != null)
+            {
+                int RawData = 0;
+                int.TryParse(strA[2], NumberStyles.HexNumber, null, out RawData);
+                MyVar.set_raw_data(RawData);
+                MyVar.ToolButton.Text = MyVar.get_display_text();
+                MyVar.ToolButton.Checked = (RawData != 0);
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 38; user levels; tab Id (R...); location; text
+        private void Gui3_UL_TabVar(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            if (strA.Length > 4 && UserLevelActive(strA[1]))
+            {
+                TabVariable tv = new TabVariable(strA[2], this);
+                tv.SetTabLocation(strA[3]);
+                tv.SetTabText(ExpandAll(strA[4]));
+                TabVarList.Add(tv);
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 37; user levels; location of the first tab; tab Ids; texts   The tabs of a row count on
+        // from the first location, as the tab rows of slice 5 do.
+        private void Gui3_UL_TabRow(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            if (strA.Length > 4 && UserLevelActive(strA[1]))
+            {
+                string[] strIds = ExpandAll(strA[3]).Split(',');
+                string[] strText = ExpandAll(strA[4]).Split(',');
+                for (int i = 0; i < strIds.Length; i++)
+                {
+                    TabVariable tv = new TabVariable(strIds[i], this);
+                    tv.SetTabLocation(FindTabPlus(strA[2], i));
+                    if (i < strText.Length)
+                    {
+                        tv.SetTabText(strText[i]);
+                    }
+                    TabVarList.Add(tv);
+                }
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 42; user levels; tab Id; notes text,length; ball; ; help   As Gui3NotesScn one field on.
+        private void Gui3_UL_NotesScreen(string Buff)
+        {
+            BuildAllTabRows();
+            string strUserLvl = "";
+            string strTabVar = "";
+            string strVar = "";
+            string strBall = "";
+            string strHelp = "";
+
+            string[] strA = Buff.Split(';');    // Separate into semicolon seperated sections
+            if (strA.Length > 1)
+            {
+                strUserLvl = strA[1];
+            }
+            if (strA.Length > 2)
+            {
+                strTabVar = strA[2];
+            }
+            if (strA.Length > 3)
+            {
+                strVar = strA[3];
+            }
+            if (strA.Length > 4)
+            {
+                strBall = strA[4];
+            }
+            if (strA.Length > 6)
+            {
+                strHelp = strA[6];
+            }
+            if (strA.Length > 7)
+            {
+                strHelp = strA[7];
+            }
+
+            if (UserLevelActive(strUserLvl))
+            {
+                TabVariable tv = FindTabVar(strTabVar);
+                if (tv != null)
+                {
+                    string sPath = tv.GetTabLocation();
+                    TabPage dlgTab = FindTabPage(sPath);
+                    string[] strB = strVar.Split(',');
+                    string strText = strB[0];
+                    string strLen = (strB.Length > 1) ? strB[1] : "";
+                    if (dlgTab != null)
+                    {
+                        PageNotes page = new PageNotes(this, strText, sPath);
+                        this.NotesPageList.Add(page);
+                        dlgTab.Controls.Add(page);
+                        page.Name = "NOTES";
+                        page.PageLabel.Font = this.main_hub.TitleFont;
+                        page.strHelpSel = strHelp;
+                        if (this.main_hub.TitleFont != null)
+                        {
+                            page.TitleSplit.SplitterDistance = 3 * this.main_hub.TitleFont.Height / 2;
+                        }
+                        NotesVarList.Add(new NotesVar(strText, strLen, this));
+                        page.BallVarSel = DecodePrefixCode(strBall, "B");
+                    }
+                }
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 11; tab location   The pages on that tab become read only.
+        private void TabLock(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            if (strA.Length > 1)
+            {
+                string strTab = strA[1];
+                foreach (PageSettings page in SettingsPageList)
+                {
+                    if (page.strSelectedTab == strTab) page.PageLock = true;
+                }
+                foreach (PageTable page in TablePageList)
+                {
+                    if (page.strSelectedTab == strTab) page.PageLock = true;
+                }
+                foreach (PagePlot page in PlotPageList)
+                {
+                    if (page.strSelectedTab == strTab) page.PageLock = true;
+                }
+                foreach (PageNotes page in NotesPageList)
+                {
+                    if (page.strSelectedTab == strTab) page.PageLock = true;
+                }
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // 9; alert number,alert text
+        private void Gui3AlertList(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            if (strA.Length > 1)
+            {
+                string[] strB = strA[1].Split(new char[] { ',' }, 2);
+                int Number = 0;
+                int.TryParse(strB[0], out Number);
+                AlertTextList.Add(new AlertData(Number, (strB.Length > 1) ? strB[1] : ""));
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // End of a definition: what needs all of its lines, then the data is asked for. A file
+        // carries its data after the definition, so only a live unit is asked.
+        private void GuiEnd(bool LiveUnit)
+        {
+            LoadProductIni();
+            DecodeTraceImportList();
+            InitTwoTableMath();
+            MffLoaded = true;
+            if (LiveUnit)
+            {
+                ReqProductData = true;
+                VerifyFlag = false;
+            }
+        }
+
+        // ==================================================================
+        // Group 02: 03 data, 04 end of data, 05 monitor values, 09 notes.
+        private void Mff3DecodeXfer(string Buff)
+        {
+            int Code = 0;
+            int.TryParse(Buff.Substring(7, 2), NumberStyles.HexNumber, null, out Code);
+            switch (Code)
+            {
+                case 3:
+                    ShowDataCount();
+                    Mff3SaveData(Buff);
+                    break;
+                case 4:
+                    Mff3DataEnd();
+                    break;
+                case 5:
+                    Mff3SaveMonitor(Buff);
+                    break;
+                case 9:
+                    ShowDataCount();
+                    Mff3SaveNotes(Buff);
+                    break;
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // "0203;Id;select;hex;"  The select is empty for a setting, the first cell for an axis,
+        // "row,col" for a table (row -1: its X axis cells along the header row, col -1: its Y axis
+        // cells down the header column) and "trace,point" for a plot; the hex holds consecutive
+        // values from there, each as wide as its unit.
+        private void Mff3SaveData(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            if (strA.Length < 4)
+            {
+                return;
+            }
+            string strId = strA[1];
+            string strHex = strA[3];
+            string[] strSel = strA[2].Split(',');
+            int SelA = 0;
+            int SelB = 0;
+            int.TryParse(strSel[0], out SelA);
+            if (strSel.Length > 1)
+            {
+                int.TryParse(strSel[1], out SelB);
+            }
+            if (strId.StartsWith("S"))
+            {
+                SettingVar MySetting = FindSettingVar(strId);
+                if (MySetting != null && strHex.Length > 0)
+                {
+                    MySetting.save_reply_data(MySetting.HexToRawData(strHex));
+                }
+            }
+            if (strId.StartsWith("A"))
+            {
+                AxisVar MyAxis = FindAxisVar(strId);
+                if (MyAxis != null)
+                {
+                    int Cnt = MyAxis.get_hex_byte_cnt();
+                    for (; SelA <= MyAxis.GetCellCnt() && strHex.Length >= Cnt; SelA++)
+                    {
+                        MyAxis.save_reply_data(SelA, MyAxis.HexToRawData(strHex.Substring(0, Cnt)));
+                        strHex = strHex.Substring(Cnt);
+                    }
+                }
+            }
+            if (strId.StartsWith("T"))
+            {
+                TableVar MyTable = FindTableVar(strId);
+                if (MyTable != null)
+                {
+                    // A col -1 record runs down the rows; every other record along its row.
+                    bool DownRows = (SelB < 1);
+                    while (DownRows ? SelA <= MyTable.GetRowCnt() : SelB <= MyTable.GetColCnt())
+                    {
+                        int Cnt = MyTable.get_hex_byte_cnt(SelA, SelB);
+                        if (strHex.Length < Cnt)
+                        {
+                            break;
+                        }
+                        MyTable.save_reply_data(SelA, SelB, MyTable.HexToRawData(strHex.Substring(0, Cnt), SelA, SelB));
+                        strHex = strHex.Substring(Cnt);
+                        if (DownRows) SelA++;
+                        else SelB++;
+                    }
+                }
+            }
+            if (strId.StartsWith("P"))
+            {
+                PlotVar MyPlot = FindPlotVar(strId);
+                if (MyPlot != null)
+                {
+                    int xHexCnt = MyPlot.get_x_hex_byte_cnt();
+                    int yHexCnt = MyPlot.get_y_hex_byte_cnt();
+                    while (strHex.Length >= (xHexCnt + yHexCnt))
+                    {
+                        double xRaw = MyPlot.HexToRawData(strHex.Substring(0, xHexCnt), "X");
+                        double yRaw = MyPlot.HexToRawData(strHex.Substring(xHexCnt, yHexCnt), "Y");
+                        strHex = strHex.Substring(xHexCnt + yHexCnt);
+                        MyPlot.rcv_data_point(SelA, SelB++, new SelriRix.PointD(xRaw, yRaw));
+                    }
+                }
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // "0209;notes Id;row,col;text;"
+        private void Mff3SaveNotes(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            NotesVar MyNotes = (strA.Length > 3) ? FindNotesVar(strA[1]) : null;
+            if (MyNotes != null)
+            {
+                string[] strSel = strA[2].Split(',');
+                int Row = 0;
+                int Col = 0;
+                int.TryParse(strSel[0], out Row);
+                if (strSel.Length > 1)
+                {
+                    int.TryParse(strSel[1], out Col);
+                }
+                MyNotes.SetNotesRowText(Row, Col, strA[3]);
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // "0205;first (hex, from 1);values"  The values of the monitor variables in the order of
+        // their definition lines, from the first one named, each as wide as its unit.
+        private void Mff3SaveMonitor(string Buff)
+        {
+            string[] strA = Buff.Split(';');
+            if (strA.Length > 2)
+            {
+                int Index = 0;
+                int.TryParse(strA[1], NumberStyles.HexNumber, null, out Index);
+                string strHex = strA[2];
+                for (Index--; Index >= 0 && Index < MonitorVarList.Count; Index++)
+                {
+                    MonitorVar MyVar = MonitorVarList[Index];
+                    int Cnt = MyVar.get_hex_byte_cnt();
+                    if (strHex.Length < Cnt)
+                    {
+                        break;
+                    }
+                    MyVar.set_raw_data(MyVar.HexToRawData(strHex.Substring(0, Cnt)));
+                    strHex = strHex.Substring(Cnt);
+                }
+                MonitorInProgress = true;
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // "0204;"  The replies become the data, or are compared with it when verifying; a read of
+        // one variable (ReqXferVar) is done.
+        private void Mff3DataEnd()
+        {
+            ShowDataEnd();
+            if (VerifyFlag)
+            {
+                CompareRcvToRaw();
+                ShowVerifyMsg("P/N " + GetProductPn() + ", S/N " + GetProductSn() + " compared.\nDifferences are listed in the Compare Data Error window.\nOK copies the product's data into this window.");
+            }
+            else
+            {
+                CopyRcvToRaw();
+            }
+            ReqXferVar = "";
+            ReqShowAllGui = true;
+            if (ProductConnected)
+            {
+                SendTimeOfDay();
+            }
+        }
+
+        // ------------------------------------------------------------------
+        // Asks for all of the product's data, or for the one variable waiting to be read back.
+        // A retry goes on counting the data lines of the transfer it repeats.
+        public void StartXferFromProduct(bool Retry)
+        {
+            XferIdle = false;
+            DataLoaded = false;
+            LastRcvTimer = 0;
+            if (!Retry)
+            {
+                DataCount = 0;
+            }
+            if (ReqXferVar.Length > 0 && MffVersion >= 4)
+            {
+                ProductSendPgn("0201;0;07;" + ReqXferVar + "," + ReqXferRowTrace.ToString() + "," + ReqXferCol.ToString() + ";");
+            }
+            else
+            {
+                ProductSendReq(ReqFlag.REQ_DATA_FROM_TARGET);
+            }
+        }
+
 
 
     } // Main Class

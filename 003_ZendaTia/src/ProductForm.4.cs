@@ -442,6 +442,228 @@ namespace ZendaTia
         }
 
         /// <summary>
+        /// The lines of a file; an empty list when it is not there.
+        /// </summary>
+        public List<string> ListMffFile(string MffFileName)
+        {
+            List<string> MffList = new List<string>();
+            if (File.Exists(MffFileName))
+            {
+                try
+                {
+                    MffList.AddRange(File.ReadAllLines(MffFileName));
+                }
+                catch (Exception ex)
+                {
+                    main_hub.ShowCatchMsg("ListMffFile  " + ex.Message);
+                }
+            }
+            return MffList;
+        }
+
+        /// <summary>
+        /// Part number and description from the file's 0102 line, read as DecodeMffId reads them,
+        /// so the user-level ini of that part number is found before the definition is decoded.
+        /// </summary>
+        public void LoadFilePartNumber(List<string> MffList)
+        {
+            foreach (string strLine in MffList)
+            {
+                if (strLine.Length > 9 && strLine.Substring(5, 4) == "0102")
+                {
+                    string[] FieldBuff = strLine.Split(';');
+                    if (FieldBuff.Length >= 3)
+                    {
+                        string[] SubField = FieldBuff[2].Split(',');
+                        if (SubField.Length >= 5)
+                        {
+                            product_dir.ProductPn = SubField[3];
+                            product_dir.Part_Description = SubField[4];
+                        }
+                    }
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Every line goes through DecodePgn (definition, data, end of data), then the user trace
+        /// names of the &lt;Properties&gt; section ("&lt;TraceName&gt;P1.T2=name&lt;/TraceName&gt;") are applied.
+        /// </summary>
+        public void LoadFileData(List<string> MffList, bool LiveUnit)
+        {
+            foreach (string strLine in MffList)
+            {
+                DecodePgn(strLine, LiveUnit);
+            }
+            foreach (string strLine in MffList)
+            {
+                string strProp = strLine.Trim();
+                if (strProp.StartsWith("<TraceName>") && strProp.EndsWith("</TraceName>"))
+                {
+                    string[] strA = strProp.Substring(11, strProp.Length - 23).Split(new char[] { '=' }, 2);
+                    int Dot = strA[0].IndexOf(".T");
+                    if (strA.Length > 1 && Dot > 0)
+                    {
+                        int TraceSel = 0;
+                        int.TryParse(strA[0].Substring(Dot + 2), out TraceSel);
+                        PlotVar MyPlot = FindPlotVar(strA[0].Substring(0, Dot));
+                        if (MyPlot != null)
+                        {
+                            MyPlot.SetTraceName(TraceSel, strA[1]);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Loads an .mff into the connected product: the file's data is converted to this
+        /// product's definition, sent, and read back. The report lists what was converted, what
+        /// the file does not have and what it has that this product does not use.
+        /// </summary>
+        public void UserFileLoad()
+        {
+            string MffFileName = main_hub.OpenMffFile(GetProductPn(), LastProductPath);
+            if (MffFileName.Length > 0)
+            {
+                MffDataConvert MyConvert = new MffDataConvert(this);
+                List<string> DataList = MyConvert.GetConvertData(ProductGuiList, ListMffFile(MffFileName));
+                foreach (string strPgn in DataList)
+                {
+                    ProductSendPgn(strPgn);
+                }
+                ProductSendEod();
+                ReqProductData = true;
+                VerifyFlag = false;
+                if (!main_hub.DisableFileConvertReport)
+                {
+                    string strReport = "Loaded from " + MffFileName + "\n";
+                    foreach (string s in MyConvert.GetConvertDisplayList())
+                    {
+                        strReport += s;
+                    }
+                    strReport += "\nNot in the file:\n";
+                    foreach (string s in MyConvert.GetMissingList())
+                    {
+                        strReport += s;
+                    }
+                    strReport += "\nNot used from the file:\n";
+                    foreach (string s in MyConvert.GetUnusedList())
+                    {
+                        strReport += s;
+                    }
+                    if (ConvertBox == null)
+                    {
+                        ConvertBox = new ErrorForm(main_hub, this, "File Load Report");
+                    }
+                    ConvertBox.AppendText(strReport);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Asks for a file of the comma-listed extensions ("csv,mff,plt") in the product's view
+        /// folder. Returns "" when cancelled.
+        /// </summary>
+        public string GetImportFileName(string strExtensions)
+        {
+            string FileName = "";
+            string strPattern = "*." + strExtensions.Replace(",", ";*.");
+            OpenFileDialog MyOpenFile = new OpenFileDialog();
+            MyOpenFile.InitialDirectory = main_hub.GetViewFilePath(GetProductPn());
+            MyOpenFile.Filter = strExtensions + " files (" + strPattern + ")|" + strPattern;
+            MyOpenFile.RestoreDirectory = true;
+            if (MyOpenFile.ShowDialog() == DialogResult.OK)
+            {
+                FileName = MyOpenFile.FileName;
+            }
+            MyOpenFile.Dispose();
+            return FileName;
+        }
+
+        /// <summary>
+        /// The lines of an import file; never null, empty when there is no file.
+        /// </summary>
+        public List<string> FileImport(string FileName)
+        {
+            return ListMffFile(FileName);
+        }
+
+        /// <summary>
+        /// Saves export text as a .csv in the product's view folder, offering the first free
+        /// "&lt;label&gt;NN.csv".
+        /// </summary>
+        public void FileExport(string strText, string strLabel)
+        {
+            string FolderName = main_hub.GetViewFilePath(GetProductPn());
+            SaveFileDialog cSaveFileDialog1 = new SaveFileDialog();
+            cSaveFileDialog1.InitialDirectory = FolderName;
+            string TempName = "";
+            for (int i = 1; i < 99; i++)
+            {
+                TempName = strLabel + i.ToString("D02") + ".csv";
+                if (!File.Exists(FolderName + "\\" + TempName))
+                {
+                    break;
+                }
+            }
+            cSaveFileDialog1.FileName = TempName;
+            cSaveFileDialog1.Filter = "csv files (*.csv)|*.csv";
+            cSaveFileDialog1.DefaultExt = "csv";
+            cSaveFileDialog1.RestoreDirectory = true;
+            if (cSaveFileDialog1.ShowDialog() == DialogResult.OK)
+            {
+                string FileName = cSaveFileDialog1.FileName;
+                if (!main_hub.MatchFileExtention(FileName, "csv"))
+                {
+                    FileName += ".csv";
+                }
+                try
+                {
+                    File.WriteAllText(FileName, strText);
+                }
+                catch (Exception ex)
+                {
+                    main_hub.ShowCatchMsg("FileExport  " + ex.Message);
+                }
+            }
+            cSaveFileDialog1.Dispose();
+        }
+
+        /// <summary>
+        /// Imports a .csv into the settings, table or plot page of the selected tab.
+        /// </summary>
+        public void FileImportClick()
+        {
+            string strSel = MainSelectedTab();
+            foreach (PageSettings MyPage in SettingsPageList)
+            {
+                if (MyPage.strSelectedTab == strSel)
+                {
+                    MyPage.ImportSettings(FileImport(GetImportFileName("csv")));
+                    return;
+                }
+            }
+            foreach (PageTable MyPage in TablePageList)
+            {
+                if (MyPage.strSelectedTab == strSel)
+                {
+                    MyPage.ImportTable(FileImport(GetImportFileName("csv")));
+                    return;
+                }
+            }
+            foreach (PagePlot MyPage in PlotPageList)
+            {
+                if (MyPage.strSelectedTab == strSel)
+                {
+                    MyPage.ImportPlot(FileImport(GetImportFileName("csv")));
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
         /// Clears all pages and variable lists and resets the load flags and MffVersion, so the
         /// next load starts from an empty state.
         /// </summary>
