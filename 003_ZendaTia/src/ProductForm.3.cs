@@ -1669,8 +1669,8 @@ namespace ZendaTia
         }
 
         // ------------------------------------------------------------------
-        // 29; button Id; text list; help   A text button on the tool bar; a click asks the
-        // product for the button ("0C01;Id;"), and its 0C reply sets the value shown.
+        // 29; button Id; text list; help   A text button on the tool bar showing the value the
+        // product's 0C replies set.
         private void Gui3ButtonVar(string Buff)
         {
             ToolStripButton MyButton = new ToolStripButton();
@@ -1678,7 +1678,6 @@ namespace ZendaTia
             MyButton.DisplayStyle = ToolStripItemDisplayStyle.Text;
             MyButton.Text = MyVar.get_display_text();
             MyButton.ToolTipText = GetHelpText(MyVar.strHelp);
-            MyButton.Click += (sender, e) => ProductSendPgn("0C01;" + MyVar.Id + ";");
             ButtonVarList.Add(MyVar);
             TopToolStrip.Items.Add(MyButton);
         }
