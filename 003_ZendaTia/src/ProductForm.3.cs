@@ -1849,6 +1849,8 @@ namespace ZendaTia
         {
             LoadProductIni();
             DecodeTraceImportList();
+            // The table pages learn their variable in GetTableVar; the links look pages up by it.
+            foreach (PageTable MyPage in TablePageList) MyPage.GetTableVar();
             InitTwoTableMath();
             MffLoaded = true;
             if (LiveUnit)

@@ -479,6 +479,7 @@ namespace ZendaTia
                         {
                             product_dir.ProductPn = SubField[3];
                             product_dir.Part_Description = SubField[4];
+                            ShowProductLabel();
                         }
                     }
                     return;
