@@ -1,8 +1,9 @@
 // Stand-in for Windows' WMI (System.Management), which Mono does not implement. Only the members
 // ZendaTia calls. Win32_SerialPort and Win32_PnPEntity are answered from the registry's
 // SYSTEM\CurrentControlSet\Enum\<bus>\<device>\<instance> keys, as Windows lists them:
-// PNPDeviceID is that path, DeviceID its Device Parameters\PortName. Win32_SerialPort holds the
-// instances that have a PortName; any other class answers an empty collection.
+// PNPDeviceID is that path in upper case (Mono's registry keeps key names in lower case), DeviceID its
+// Device Parameters\PortName. Win32_SerialPort holds the instances that have a PortName; any other class
+// answers an empty collection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -70,7 +71,7 @@ namespace System.Management
                                             }
                                             if (!serial || portName != null)
                                             {
-                                                found.Add(new ManagementObject(bus + "\\" + device + "\\" + instance, portName));
+                                                found.Add(new ManagementObject((bus + "\\" + device + "\\" + instance).ToUpperInvariant(), portName));
                                             }
                                         }
                     }
