@@ -11,8 +11,9 @@ namespace Tests
     /// <summary>
     /// ZendaTia's main window as Program.Main starts it (Application.Run(new MainForm())), on a UI
     /// thread of its own, shared by the tests of the "ZendaTia" collection, which run one at a time.
-    /// The data folder (HOME) is a fresh temporary one; the images, help and samples that ship
-    /// beside ZendaTia.exe are put beside the test host, which is where Application.StartupPath points.
+    /// Home is a scratch folder of the run (the program's data folder stays $HOME/IXMETOR/IxmetorView:
+    /// Mono reads HOME once, at start); the images, help and samples that ship beside ZendaTia.exe are
+    /// put beside the test host, which is where Application.StartupPath points.
     /// </summary>
     public static class App
     {
@@ -27,8 +28,6 @@ namespace Tests
         {
             if (form != null) return;
             Directory.CreateDirectory(Home);
-            Environment.SetEnvironmentVariable("HOME", Home);
-            Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
             foreach (string dir in new[] { "images", "help", "samples" })
                 foreach (string file in Directory.GetFiles(Path.Combine(Bin, dir)))
                 {
@@ -36,14 +35,13 @@ namespace Tests
                     Directory.CreateDirectory(Path.GetDirectoryName(dest));
                     if (!File.Exists(dest)) File.Copy(file, dest);
                 }
-            // Today's date as the last update check, so the once-a-day check does not run at start.
-            Directory.CreateDirectory(Path.Combine(Home, "IXMETOR/IxmetorView"));
-            File.WriteAllText(Path.Combine(Home, "IXMETOR/IxmetorView/IxmetorView.ini"),
-                "UpgradeDate=" + DateTime.Today.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "\n");
             ManualResetEvent up = new ManualResetEvent(false);
             Thread ui = new Thread(() =>
             {
                 form = new MainForm();
+                // Today as the last update check, so the once-a-day check (a message box when no
+                // server answers) does not run in the first ticks.
+                Hub.LastUpgradeDate = DateTime.Today;
                 // The constructor already shows the form; this runs once the loop is up.
                 form.BeginInvoke((Action)(() => up.Set()));
                 Application.Run(form);
