@@ -936,6 +936,7 @@ namespace ZendaTia {
         //-------------------------------------------------------------
         public void AdjustGui() {
             if (this.Visible) {
+                FirstTimeSettingsList();
                 if (SettingsGrid.Columns.Count > 2 && SettingsGrid.RowCount > 0) {
                     if (!SettingsGrid.Columns[0].ReadOnly || SortChanged == true) {
                         SortChanged = false;

@@ -7,6 +7,7 @@
 // This file: start, pseudo-terminal, registry, line framing and checksum, dispatch by group,
 // console. Each protocol group is answered in its own file (Product.cs: groups 01, 02 and 0E).
 //   mono Device.exe [--port COMn] [--mff file] [--dir <ZendaTia working folder>] [--sn number]
+//                   [--bt <address>: on a Bluetooth port] [--can <address, hex>: on the CAN bus instead]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,8 +45,11 @@ namespace Device
                     case "--mff": mff = args[++i]; break;
                     case "--dir": device.Dir = args[++i]; break;
                     case "--sn": device.SerialNumber = args[++i]; break;
+                    case "--mffone": mff = device.MffOne(args); break;
+                    case "--bt": device.EnumPath = BtEnumPath(args[++i]); break;
+                    case "--can": device.CanNode = args[++i]; break;
                     default:
-                        Console.Error.WriteLine("usage: mono Device.exe [--port COMn] [--mff file] [--dir folder] [--sn number]");
+                        Console.Error.WriteLine("usage: mono Device.exe [--port COMn] [--mff file] [--dir folder] [--sn number] [--bt address] [--can address]");
                         return;
                 }
             }
@@ -61,6 +65,11 @@ namespace Device
 
         void Run()
         {
+            if (CanNode != null)
+            {
+                RunCan();
+                return;
+            }
             OpenPty();
             if (PortName == null)
             {
@@ -101,6 +110,7 @@ namespace Device
                 switch (command.Trim())
                 {
                     case "quit": stopping = true; return;
+                    case "bt": BtButton(); break;
                     case "": break;
                     default: Console.WriteLine("unknown command: " + command); break;
                 }
@@ -211,6 +221,7 @@ namespace Device
         /// </summary>
         public void Handle(string line, Action<string> send)
         {
+            if (IsMffOne) { HandleMffOne(line, send); return; }
             lock (gate)
             {
                 replyTo = send;
@@ -224,7 +235,10 @@ namespace Device
                 {
                     case "01": Definition(body); break;
                     case "02": Data(body); break;
+                    case "03": Boot(body); break;
+                    case "05": Daq(body); break;
                     case "0E": Identity(body); break;
+                    case "0B": Bluetooth(body); break;
                 }
             }
         }

@@ -109,6 +109,7 @@ namespace Device
             {
                 case "01": Reply(Gui.Find(l => l.StartsWith("0102;"))); break;
                 case "02": foreach (string line in Gui) Reply(line); break;
+                case "03": EnterBoot(); break;
                 // Sub-modules would come as 0119 lines (SA,description,PN,SN); this product has none.
                 case "04": Reply("011A;0;"); break;
             }
