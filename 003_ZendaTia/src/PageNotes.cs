@@ -188,7 +188,7 @@ namespace ZendaTia
         void CheckMaxText()
         {
             // Singe Line
-            if (MaxBytes <= MAX_ONE_LINE && NotesBox.Text.Contains("\n"))
+            if (MaxBytes > 0 && MaxBytes <= MAX_ONE_LINE && NotesBox.Text.Contains("\n"))
             {
                 string[] words = NotesBox.Text.Split('\n');
                 NotesBox.Text = "";

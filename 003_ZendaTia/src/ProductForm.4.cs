@@ -525,7 +525,11 @@ namespace ZendaTia
         /// </summary>
         public void UserFileLoad()
         {
-            string MffFileName = main_hub.OpenMffFile(GetProductPn(), LastProductPath);
+            UserFileLoad(main_hub.OpenMffFile(GetProductPn(), LastProductPath));
+        }
+
+        public void UserFileLoad(string MffFileName)
+        {
             if (MffFileName.Length > 0)
             {
                 MffDataConvert MyConvert = new MffDataConvert(this);
