@@ -149,6 +149,9 @@ namespace ZendaTia
             // Columns come from the bound item's properties. Each rename below is skipped when its
             // property column is absent.
             dataGridView1.AutoGenerateColumns = true;
+            // Mono regenerates the columns when the grid's handle is made, dropping the settings
+            // below: make it before binding.
+            IntPtr GridHandle = dataGridView1.Handle;
             if (main_hub != null)
             {
                 dataGridView1.DataSource = main_hub.ProductDirList;
@@ -994,20 +997,8 @@ namespace ZendaTia
                 this.WindowState = FormWindowState.Normal;
                 this.Visible = true;
                 TopMost = false;
-
-                string[] args = System.Environment.GetCommandLineArgs();
-
-                // Support for .mff association
-                foreach (string s in args)
-                {
-                    string[] sgmts;
-                    sgmts = s.Split('=');
-                    if (sgmts[0].EndsWith(".mff"))
-                    {
-                        // Queue .mff file
-                        mff_arg_List.Add(sgmts[0]);
-                    }
-                }
+                // The later launch's .mff paths come through its arguments file (MainHub's
+                // FileWatcher), not this instance's own command line.
 			}
 
             // WM_POWERBROADCAST

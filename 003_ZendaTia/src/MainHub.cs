@@ -211,7 +211,8 @@ namespace ZendaTia
             string MyPath = GetViewFilePath("");
             if (Directory.Exists(MyPath))
             {
-                FileWatcher.Path = MyPath;
+                // The watcher takes the path as it is (MONO_IOMAP does not map it): '/' under Mono.
+                FileWatcher.Path = MyPath.Replace('\\', Path.DirectorySeparatorChar);
                 FileWatcher.Filter = "IxmetorArgs.Txt";
                 FileWatcher.Changed += new FileSystemEventHandler(FileWatcher_Changed);
                 FileWatcher.EnableRaisingEvents = true;
@@ -1389,6 +1390,8 @@ namespace ZendaTia
                     {
                         MyDir.product_form = new ProductForm(MyDir, this, true);
                         MyDir.product_form.Hide();
+                        // In use: RemoveUnusedProducts would drop it while its definition loads.
+                        MyDir.Selected = true;
                     }
                     if (MyDir.product_form != null)
                         MyDir.product_form.RequestDAQ();
