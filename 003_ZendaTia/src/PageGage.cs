@@ -418,8 +418,18 @@ namespace ZendaTia
           {
               MonitorListToGageSelect();
           }
+          // Blink follows the live values, and its phase flips every half second.
+          foreach (cGageData Gage in GageDataList)
+          {
+              Gage.BlinkOn = GetBlinkOn(Gage.strMonVariable);
+          }
           foreach (cGageBox GageBox in GageBoxList)
           {
+              if (GageBox.HalfSecTimer != Environment.TickCount / 500)
+              {
+                  GageBox.HalfSecTimer = Environment.TickCount / 500;
+                  GageBox.Invalidate();
+              }
               GageBox.CheckDataChange();
           }
           // This debounces resizing. Each ClientSizeChanged resets ReqResize to 1, and every
@@ -789,6 +799,7 @@ namespace ZendaTia
                   MyGage.DialColor = GageColors.GetColor(MyGage.strMonVariable);
               }
               MyGage.BlinkOn = GetBlinkOn(MyGage.strMonVariable);
+              MyGage.OrigIndex = FindOrigIndex(MyGage.strMonVariable);
           }
       }
 

@@ -2968,6 +2968,7 @@ namespace ZendaTia
                                 ParentProduct.DataChange(MySetVar.Id, 0, 0);
                                 comingFromDropbox = true;
                                 SetTraceSelect(MySetVar);
+                                ReqShowGui = true;
                             }
                             // The flag is cleared even when the copy fails, so only SetTraceSelect
                             // sees it set.

@@ -741,7 +741,7 @@ namespace ZendaTia {
             if (MySetVar != null) {
                 if (MySetVar.CopyGuiToSettingVar(strNewData)) {
                     List<cUndoData> UndoDataList = new List<cUndoData>();
-                    UndoDataList.Add(new cUndoData(RowIndex, 1, strOldData, strNewData));
+                    UndoDataList.Add(new cUndoData(AllSettingsList.First(d => d.GetSetVar() == MySetVar).RowIndex, 1, strOldData, strNewData));
                     SettingsUndo.SaveUndo(UndoDataList);
                     MySetVar.ClearReplyStatus();
                     SetBackColor(MySetVar, RowIndex);

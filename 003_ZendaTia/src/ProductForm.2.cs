@@ -627,6 +627,8 @@ namespace ZendaTia {
         private void DaqFileDelete(string msg) {
             int ErrorCode = 0;
             string Message = "";
+            string[] v1 = msg.Split(';');
+            if (v1.Length > 1) int.TryParse(v1[1], out ErrorCode);
             switch (ErrorCode) {
                 case 1:
                     Message = "DISK_ERR";

@@ -634,6 +634,7 @@ namespace ZendaTia {
       if (MonPlot != null && !MonPlot.GetStop()) {
         displayLiveMonitorNames();
         MonPlot.displayMonitorData(csv);
+        MonPlot.RefreshMonPlotScreen();
       }
     }  /* LiveMonitorPlot */
 
@@ -795,6 +796,7 @@ namespace ZendaTia {
                   if (line.StartsWith("MonSel"))        DecodeMonSel(line);
                   if (line.StartsWith("GagePos"))       DecodeGagePos(line, 0);
                   if (line.StartsWith("GageColor"))     DecodeGageColor(line, 0);
+                  if (line.StartsWith("GageLanguage"))  DecodeGageLanguage(line, 0);
                   if (line.StartsWith("GageLimits"))    DecodeGageLimits(line);
                   if (line.StartsWith("SettingLanguage")) DecodeSettingLang(line);
                   if (line.StartsWith("TraceColor"))    DecodeTraceColor(line);
