@@ -293,10 +293,11 @@ namespace Tests
             ProductForm pf = Open();
             PageTable p = Table(pf, "T1");
             EditCell(p, 2, 2, "0");
+            EditCell(p, 3, 3, "0");
             Select(p, 2, 1, 2, 2, 2, 3);
             App.Ui(() => Call(p, "InterpolateUpDown"));
-            Assert.Equal("50 65 80 95/30 40 50 60/10 15 20 25", Cells(p));
-            Select(p, 1, 3, 4, 3);
+            Assert.Equal("50 65 80 95/30 40 50 60/10 15 0 25", Cells(p));
+            Select(p, 1, 3, 2, 3, 3, 3, 4, 3);
             App.Ui(() => Call(p, "InterpolateLeftRight"));
             Assert.Equal("50 65 80 95/30 40 50 60/10 15 20 25", Cells(p));
         }
@@ -408,7 +409,7 @@ namespace Tests
             Assert.Equal(new[] { "HF92B0209;N1;1,1;First;", "HF92B0209;N1;2,1;Second;", "HF92B0209;N1;3,1;Third;" },
                 lines.Select(l => l.Substring(0, l.Length - 2)));
         }
-    
+
         // The device's window, opened from its row with View/Hide as the main window does.
         static ProductForm OpenDevice(out ProductDir row)
         {
