@@ -21,6 +21,27 @@ namespace SelriRix
 
         private void Form1_Shown(object sender, EventArgs e)
         {
+            OpenFiles();
+        }
+
+        /// <summary>
+        /// File > Open: the picked .dqi files take the same steps as the command line's.
+        /// </summary>
+        private void openMenuItem_Click(object sender, EventArgs e)
+        {
+            using (OpenFileDialog d = new OpenFileDialog())
+            {
+                d.Filter = "ReView files (*.dqi)|*.dqi";
+                d.Multiselect = true;
+                d.InitialDirectory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "IXMETOR", "Ixmetor ReView");
+                if (d.ShowDialog(this) != DialogResult.OK) return;
+                FileArgs = d.FileNames;
+            }
+            OpenFiles();
+        }
+
+        private void OpenFiles()
+        {
             foreach (TraceSelectForm f in LoadFiles())
             {
                 if (f.ShowDialog(this) == DialogResult.OK) AddTraces(f);
@@ -29,7 +50,7 @@ namespace SelriRix
         }
 
         /// <summary>
-        /// One trace selection dialog per .dqi file of the command line, loaded but not shown.
+        /// One trace selection dialog per .dqi file of the command line or File > Open, loaded but not shown.
         /// </summary>
         public List<TraceSelectForm> LoadFiles()
         {
@@ -180,6 +201,12 @@ namespace SelriRix
             plotPanel.Paint += new PaintEventHandler(plotPanel_Paint);
             plotPanel.Resize += delegate { plotPanel.Invalidate(); };
             this.Controls.Add(plotPanel);
+            menuStrip = new MenuStrip();
+            ToolStripMenuItem fileMenuItem = new ToolStripMenuItem("&File");
+            fileMenuItem.DropDownItems.Add(new ToolStripMenuItem("&Open...", null, new EventHandler(openMenuItem_Click)));
+            menuStrip.Items.Add(fileMenuItem);
+            this.Controls.Add(menuStrip);
+            this.MainMenuStrip = menuStrip;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(800, 500);
@@ -192,5 +219,6 @@ namespace SelriRix
         }
 
         private System.Windows.Forms.Panel plotPanel;
+        private MenuStrip menuStrip;
     }
 }
