@@ -301,9 +301,10 @@ namespace Tests
                 Show(s);
                 Edit(s, 1, "1000");
                 Assert.Equal("1000 RPM", Setting(s, "Idle Speed"));
-                // Send To past the hub's question: FormSelect names the file, the hub lists the connected
-                // products of its part number and definition.
-                App.Ui(() => { App.Hub.SelectBox.ShowSelectBox(file); App.Hub.ReqSelectList = 0; App.Hub.TrialSelectList(); });
+                // Send To (enabled in a file's window) past the hub's question: FormSelect names the file,
+                // the hub lists the connected products of its part number and definition.
+                App.Ui(() => { Get<ToolStripItem>(file, "SendToMenuItem").PerformClick(); App.Hub.ReqSelectList = 0; App.Hub.TrialSelectList(); });
+                Assert.Same(file, App.Ui(() => App.Hub.SelectBox.SourceProduct));
                 Assert.True(App.WaitFor(() => App.Hub.FinalSelectList()));
                 Assert.Equal(new[] { "12345" }, App.Ui(() => App.Hub.ProductSelectList.Select(p => p.ProductSn).ToArray()));
                 // The one product is asked about (AskToXfer); a yes sets ReqXfer and the hub's tick sends.

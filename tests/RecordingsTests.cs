@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Windows.Forms;
 using Xunit;
 using ZendaTia;
 
@@ -119,11 +120,15 @@ namespace Tests
                 Click(rf, "buErase_Click");
                 Assert.True(App.WaitFor(() => DeviceFiles().Length == 0));
 
-                // The device answers the listing with error 4 (no file): no list, nothing found.
+                // The device answers the listing with error 4 (no file): no list, and the hub's wait,
+                // armed by the menu item as F7 arms it, ends in its answer.
                 Assert.True(App.WaitFor(() => App.Hub.ReqDaqTimeout == 0));   // F7's wait for a list is over
-                App.Ui(() => App.Hub.DaqRecordingFound = false);
                 Click(pf, "RecMenuItem_Click");
                 Assert.True(App.WaitFor(() => (int)Get(pf, "daq_free_space") == 0x10000));
+                Form box = null;
+                Assert.True(App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null));
+                Assert.Equal("No DAQ recording found", App.Ui(() => Get(box, "msgbox_text")));
+                App.Ui(() => box.Close());
                 System.Threading.Thread.Sleep(1500);
                 Assert.False(App.Ui(() => rf.Visible || App.Hub.DaqRecordingFound));
                 Assert.Equal(0, App.Ui(() => pf.RecordingListCount()));

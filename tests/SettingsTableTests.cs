@@ -212,6 +212,7 @@ namespace Tests
             App.Ui(() => p.ImportSettings(csv));
             Assert.Equal(7000, App.Ui(() => pf.FindSettingVar("S1").get_raw_data()));   // limit L1
             Assert.Equal(8000, App.Ui(() => pf.FindSettingVar("S2").get_raw_data()));   // unit U1
+            Assert.True(App.WaitFor(() => p.SettingsDataList[0].Value == "7000" && p.SettingsDataList[1].Value == "8000"));
             Assert.True(App.Ui(() => pf.ClampBox.Visible));
             Assert.Contains("Idle Speed\nData: 9000\nRange: 0 to 8000", App.Ui(() => Text(pf.ClampBox)));
         }

@@ -59,8 +59,9 @@ namespace ZendaTia
 
         public int ModuleAddr = 0x80;                               // default module address is 128
         /// <summary>
-        /// The constructor starts both threads at once; they run until ShutDown sets their exit
-        /// flags. They are background threads, so they never keep the process alive.
+        /// The constructor starts both threads at once, unless the driver DLL is missing; they run
+        /// until ShutDown sets their exit flags. They are background threads, so they never keep
+        /// the process alive.
         /// </summary>
         public CanHub(MainHub MyMainHub)
         {
@@ -69,7 +70,8 @@ namespace ZendaTia
             j1939_rx = new j1939tp();
 
             // check for the required CAN driver DLL file
-            CheckForDLL();
+            if (!CheckForDLL())
+                return;
 
             // start the receiver thread
             rx_thread = new Thread(this.RxThread);
@@ -88,8 +90,10 @@ namespace ZendaTia
         {
             rx_thread_exit = true;
             tx_thread_exit = true;
-            rx_thread.Join();
-            tx_thread.Join();
+            if (rx_thread != null)
+                rx_thread.Join();
+            if (tx_thread != null)
+                tx_thread.Join();
             if (can_init)
                 Peak.Can.Light.PCAN_USB.Close();
             can_init = false;
@@ -220,12 +224,15 @@ namespace ZendaTia
             TransmitJ1939(txmsg);
         }
 
-        // Check for existance of the required DLL (the adapter wrapper; its stand-in in stubs/PCAN)
-        private void CheckForDLL()
+        // Check for existance of the required DLL (the adapter wrapper; its stand-in in stubs/PCAN);
+        // true when it is there
+        private bool CheckForDLL()
         {
             String path = Path.Combine(Application.StartupPath, "Peak.Can.Light.dll");
-            if (!File.Exists(@path))
+            bool found = File.Exists(@path);
+            if (!found)
                 MessageBox.Show("Missing file " + path);
+            return found;
         }
 
         // This routine copies the srcBytes into a new field, up to the first EndMatch character

@@ -60,8 +60,8 @@ namespace ZendaTia
             BottomSplit.Orientation = Orientation.Horizontal;
             // Leaves about 60 pixels at the bottom for the Close button and label2. A 500-pixel
             // Panel2 gives 440, and 500 - 440 - 1 (splitter) = 59. FixedPanel.Panel2 then keeps
-            // that height on resize.
-            BottomSplit.SplitterDistance = TopSplit.Panel2.Height - 60;
+            // that height on resize. Set on Load, once the form has its size.
+            this.Load += delegate { BottomSplit.SplitterDistance = TopSplit.Panel2.Height - 60; };
             BottomSplit.FixedPanel = FixedPanel.Panel2;
             BottomSplit.SplitterWidth = 1;
             BottomSplit.BorderStyle = BorderStyle.Fixed3D;

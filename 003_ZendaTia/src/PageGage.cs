@@ -86,6 +86,8 @@ namespace ZendaTia
           GageGrid.CellMouseClick += new System.Windows.Forms.DataGridViewCellMouseEventHandler(GageGrid_CellMouseClick);
 
           GageSplit.Panel1.ClientSizeChanged += GageSplitContainer_Panel1_ClientSizeChanged;
+          // Laid out while hidden, the dials are laid out again once the page is shown.
+          this.VisibleChanged += GageSplitContainer_Panel1_ClientSizeChanged;
       }
       private void GageSplitContainer_Panel1_ClientSizeChanged(Object sender, EventArgs e)
       {

@@ -1809,18 +1809,24 @@ namespace ZendaTia
             }
         }
 
+        private bool CellValidatingActive = false;
         /// <summary>
         /// Leaving a changed cell is treated as a cancel unless a half-entered row is pending.
         /// Edits take effect only through Enter.
         /// </summary>
         private void PlotDataGrid_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
         {
+            // EndEdit raises CellValidating again under Mono: that inner call returns at once.
+            if (CellValidatingActive)
+                return;
+            CellValidatingActive = true;
             PlotDataGrid.EndEdit();
             PlotVar MyPlotVar = GetPlotVar();
             if (MyPlotVar != null && DataEditRow < 0 && !GuiMatchPlotVar())
             {
                 PlotDataGrid_CancelEdit();
             }
+            CellValidatingActive = false;
         }
 
         private void PlotDataGrid_CancelEdit()

@@ -1326,7 +1326,10 @@ namespace ZendaTia
                     LeftLabel1.Visible = false;
             }
             if (TableGrid != null)
+            {
+                TableGrid.AutoResizeColumns();
                 TableGrid.Invalidate();
+            }
             HeatTable();
             if (GuiErrorList.Count > 0)
                 ReqGuiErrors = 2;

@@ -10,12 +10,15 @@ namespace ZendaTia
 	{
 		private void MenuEnable()
 		{
-			// Editing a file never offers transfer or upgrade items. Saving is possible only for a
+			// Editing a file offers no upgrade items and of the transfer items only Send To, which
+			// sends the file to a product picked in the select box. Saving is possible only for a
 			// file.
 			if(FileGuiName.Length > 0)
 			{
 				SaveMenuItem.Enabled = true; 
 				EnableTransferMenuItems(false);
+				SendToMenuItem.Enabled = true;
+				SendToButtonIcon.Enabled = true;
 				EnableConnectMenuItems(false);
 			}
 			else

@@ -631,6 +631,8 @@ namespace ZendaTia
 
         private void RecMenuItem_Click(object sender, EventArgs e)
         {
+            main_hub.DaqRecordingFound = false;
+            main_hub.ReqDaqTimeout = 1;
             RequestDAQ();
         }
 

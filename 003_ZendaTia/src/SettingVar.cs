@@ -195,6 +195,7 @@ namespace ZendaTia
             if (strError.Length > 0)
             {
                 ParentProduct.ShowClampMsg(strError);
+                ParentProduct.ReqShowAllGui = true;
                 RawData = Math.Max(get_raw_min(), Math.Min(get_raw_max(), RawData));
             }
             save_raw_data(RawData);
