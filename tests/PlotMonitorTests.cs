@@ -285,6 +285,39 @@ namespace Tests
             });
         }
 
+        // Types into a cell of the plot's data grid and ends the edit with a key of the page (Enter or Escape).
+        static void Type(PagePlot page, int col, int row, string text, Keys key)
+        {
+            App.Ui(() =>
+            {
+                page.PlotDataGrid.CurrentCell = page.PlotDataGrid[col, row];
+                page.PlotDataGrid.BeginEdit(true);
+                page.PlotDataGrid.EditingControl.Text = text;
+                Key(page, key);
+            });
+        }
+
+        [Fact]
+        public void DataGridTakesANewPointByEnterAndEscapeKeepsAPoint()
+        {
+            WithSample(pf =>
+            {
+                PagePlot page = ShowPlot(pf);
+                PlotVar pv = App.Ui(() => page.GetPlotVar());
+                // The blank row's X, Enter (the half-entered row is kept, no "Edit canceled"), then its Y,
+                // Enter: the point is added.
+                Type(page, 0, 4, "7000", Keys.Return);
+                Assert.False(App.Ui(() => pf.TimedMsgBox.Visible));
+                Type(page, 1, 4, "44", Keys.Return);
+                Assert.False(App.Ui(() => pf.TimedMsgBox.Visible));
+                Assert.Equal("1000,10 2500,20 4000,28 6000,32 7000,44", App.Ui(() => Points(pv, 1)));
+                // Escape during an edit leaves the point as it was.
+                Type(page, 1, 1, "99", Keys.Escape);
+                Assert.True(App.WaitFor(() => "" + page.PlotDataGrid[1, 1].Value == "20"));
+                Assert.Equal("1000,10 2500,20 4000,28 6000,32 7000,44", App.Ui(() => Points(pv, 1)));
+            });
+        }
+
         [Fact]
         public void ZoomAndPanByMouseKeysAndMenu()
         {

@@ -292,28 +292,32 @@ namespace Tests
         [Fact]
         public void SendToWritesTheFileToTheProductFormSelectPicksAndCompareShowsTheDifference()
         {
-            ProductForm live, file;
-            using (new DeviceStandIn())
+            ProductForm file, live;
+            ProductForm[] windows;
+            using (new DeviceStandIn("", "23451"))
+            using (new DeviceStandIn("", "23452"))
             {
-                live = OpenLive();
+                // A fresh start: both products on line, neither window ever opened.
+                Assert.True(App.WaitFor(() => App.Hub.ProductDirList.Count(p => p.ProductSn.StartsWith("2345") && p.Connect_Status == "On Line" && p.product_form == null) == 2, 60000), "devices not listed");
                 file = Open(Sample);
                 PageSettings s = file.SettingsPageList[0];
                 Show(s);
                 Edit(s, 1, "1000");
-                Assert.Equal("1000 RPM", Setting(s, "Idle Speed"));
-                // Send To (enabled in a file's window) past the hub's question: FormSelect names the file,
-                // the hub lists the connected products of its part number and definition.
-                App.Ui(() => { Get<ToolStripItem>(file, "SendToMenuItem").PerformClick(); App.Hub.ReqSelectList = 0; App.Hub.TrialSelectList(); });
-                Assert.Same(file, App.Ui(() => App.Hub.SelectBox.SourceProduct));
-                Assert.True(App.WaitFor(() => App.Hub.FinalSelectList()));
-                Assert.Equal(new[] { "12345" }, App.Ui(() => App.Hub.ProductSelectList.Select(p => p.ProductSn).ToArray()));
-                // The one product is asked about (AskToXfer); a yes sets ReqXfer and the hub's tick sends.
-                App.Ui(() =>
-                {
-                    FormSelect box = App.Hub.SelectBox;
-                    ProductSelect dest = App.Hub.ProductSelectList[0];
-                    box.DestPn = dest.ProductPn; box.DestSn = dest.ProductSn; box.DestProduct = dest.product_form; box.ReqXfer = true;
-                });
+                // Send To: the hub's ticks open a window for each product of the file's part number, wait
+                // until their definitions have loaded, and FormSelect lists the matching ones.
+                Click(file, "SendToMenuItem");
+                Assert.True(App.WaitFor(() => App.Hub.SelectBox.Visible, 60000), "no product list");
+                Assert.Equal(new[] { "23451", "23452" }, App.Ui(() => App.Hub.ProductSelectList.Select(p => p.ProductSn).OrderBy(n => n).ToArray()));
+                windows = App.Ui(() => App.Hub.ProductSelectList.Select(p => p.product_form).ToArray());
+                int row = App.Ui(() => App.Hub.ProductSelectList.Select(p => p.ProductSn).ToList().IndexOf("23452"));
+                live = windows[row];
+                Assert.True(App.WaitFor(() => live.DataLoaded && live.XferIdle, 60000));
+                // The picked product is asked about (AskToXfer); Yes sets ReqXfer and the hub's tick sends.
+                App.Form.BeginInvoke((Action)(() => Invoke(App.Hub.SelectBox, "SelectGrid_CellDoubleClick", null, new DataGridViewCellEventArgs(0, row))));
+                Form box = null;
+                Assert.True(App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null));
+                Assert.Equal("Send the data of " + Sample + "\nto P/N 4100  S/N 23452?", App.Ui(() => Get<string>(box, "msgbox_text")));
+                App.Ui(() => Invoke(box, "YesClick", null, EventArgs.Empty));   // its Yes button
                 Assert.True(App.WaitFor(() => !file.Visible && live.Visible));
                 // The product's window has not read it yet: Compare lists the difference and keeps the
                 // window's data; Load From takes the product's.
@@ -325,7 +329,8 @@ namespace Tests
                 Click(live, "LoadFromMenuItem");
                 Assert.True(App.WaitFor(() => Setting(live.SettingsPageList[0], "Idle Speed") == "1000 RPM"));
             }
-            Close(live);
+            foreach (ProductForm w in windows)
+                Close(w);
             Assert.True(App.WaitFor(() => App.Hub.ProductDirList.All(d => d.product_form != file)));
         }
 

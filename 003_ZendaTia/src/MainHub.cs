@@ -1013,13 +1013,24 @@ namespace ZendaTia
             ProductSelectList.Clear();
             foreach (ProductDir Item in ProductDirList)
             {
-                if ((Item != null) && (Item.Connect_Status == strOnLine) && (Item.ProductPn == SelectBox.SourcePn))
+                if ((Item != null) && SelectListTakes(Item) && (Item.ProductPn == SelectBox.SourcePn))
                 {
                     if (Item.product_form == null)
+                    {
                         Item.product_form = new ProductForm(Item, this, true);
+                        // In use: RemoveUnusedProducts would drop it while its definition loads.
+                        Item.Selected = true;
+                    }
                     ProductSelectList.Add(new ProductSelect(Item));
                 }
             }
+        }
+
+        // On line, or on its port with a window in use that is still loading (its status then
+        // reads "Loading ..."): the window the lists created for it.
+        private bool SelectListTakes(ProductDir Item)
+        {
+            return (Item.Connect_Status == strOnLine) || ((Item.product_form != null) && Item.Selected && (Item.ActiveComPort.Length > 0) && !Item.product_form.DataLoaded);
         }
 
         public bool FinalSelectList()
@@ -1027,10 +1038,14 @@ namespace ZendaTia
             ProductSelectList.Clear();
             foreach (ProductDir Item in ProductDirList)
             {
-                if ((Item != null) && (Item.Connect_Status == strOnLine) && (Item.ProductPn == SelectBox.SourcePn))
+                if ((Item != null) && SelectListTakes(Item) && (Item.ProductPn == SelectBox.SourcePn))
                 {
                     if (Item.product_form == null)
+                    {
                         Item.product_form = new ProductForm(Item, this, true);
+                        // In use: RemoveUnusedProducts would drop it while its definition loads.
+                        Item.Selected = true;
+                    }
                     if(!(Item.product_form.MffLoaded))
                         return false;
                     if(MatchMff(Item, SelectBox.SourceProduct))

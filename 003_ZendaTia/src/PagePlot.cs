@@ -1761,7 +1761,16 @@ namespace ZendaTia
 
             int MyCol = PlotDataGrid.CurrentCell.ColumnIndex;
             int MyRow = PlotDataGrid.CurrentCell.RowIndex;
-            PlotDataGrid.EndEdit();
+            // Enter confirms the edit: CellValidating, raised by EndEdit, must not cancel it.
+            CellValidatingActive = true;
+            try
+            {
+                PlotDataGrid.EndEdit();
+            }
+            finally
+            {
+                CellValidatingActive = false;
+            }
 
             string strError = "";
             PlotVar MyPlotVar = GetPlotVar();
@@ -1820,13 +1829,19 @@ namespace ZendaTia
             if (CellValidatingActive)
                 return;
             CellValidatingActive = true;
-            PlotDataGrid.EndEdit();
-            PlotVar MyPlotVar = GetPlotVar();
-            if (MyPlotVar != null && DataEditRow < 0 && !GuiMatchPlotVar())
+            try
             {
-                PlotDataGrid_CancelEdit();
+                PlotDataGrid.EndEdit();
+                PlotVar MyPlotVar = GetPlotVar();
+                if (MyPlotVar != null && DataEditRow < 0 && !GuiMatchPlotVar())
+                {
+                    PlotDataGrid_CancelEdit();
+                }
             }
-            CellValidatingActive = false;
+            finally
+            {
+                CellValidatingActive = false;
+            }
         }
 
         private void PlotDataGrid_CancelEdit()
