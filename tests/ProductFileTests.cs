@@ -226,6 +226,9 @@ namespace Tests
             Close(f);
         }
 
+        /// <summary>The open message box (Mono's MessageBoxForm), or null.</summary>
+        static Form Box() { return App.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")); }
+
         static void Invoke(object o, string method, params object[] args)
         {
             o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
@@ -308,6 +311,15 @@ namespace Tests
                 Click(file, "SendToMenuItem");
                 Assert.True(App.WaitFor(() => App.Hub.SelectBox.Visible, 60000), "no product list");
                 Assert.Equal(new[] { "23451", "23452" }, App.Ui(() => App.Hub.ProductSelectList.Select(p => p.ProductSn).OrderBy(n => n).ToArray()));
+                // Send To again as the tick in which 23451's window ends its data load makes the list: its
+                // status from the start of that tick still reads "Loading Data Line 0". Both stay listed.
+                ProductDir first = App.Ui(() => App.Hub.ProductDirList.First(p => p.ProductSn == "23451"));
+                Assert.True(App.WaitFor(() => first.product_form.DataLoaded));
+                App.Form.BeginInvoke((Action)(() => { Get<ToolStripItem>(file, "SendToMenuItem").PerformClick(); first.Connect_Status = "Loading Data Line 0"; Invoke(App.Hub, "SelectBoxXfer"); }));
+                Assert.True(App.WaitFor(() => App.Hub.SelectBox.Visible || Box() != null));
+                if (Box() != null)
+                    App.Ui(() => Invoke(Box(), "NoClick", null, EventArgs.Empty));
+                Assert.True(App.Ui(() => App.Hub.SelectBox.Visible && App.Hub.ProductSelectList.Count == 2), "one product asked about alone");
                 windows = App.Ui(() => App.Hub.ProductSelectList.Select(p => p.product_form).ToArray());
                 int row = App.Ui(() => App.Hub.ProductSelectList.Select(p => p.ProductSn).ToList().IndexOf("23452"));
                 live = windows[row];
@@ -315,7 +327,7 @@ namespace Tests
                 // The picked product is asked about (AskToXfer); Yes sets ReqXfer and the hub's tick sends.
                 App.Form.BeginInvoke((Action)(() => Invoke(App.Hub.SelectBox, "SelectGrid_CellDoubleClick", null, new DataGridViewCellEventArgs(0, row))));
                 Form box = null;
-                Assert.True(App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null));
+                Assert.True(App.WaitFor(() => (box = Box()) != null));
                 Assert.Equal("Send the data of " + Sample + "\nto P/N 4100  S/N 23452?", App.Ui(() => Get<string>(box, "msgbox_text")));
                 App.Ui(() => Invoke(box, "YesClick", null, EventArgs.Empty));   // its Yes button
                 Assert.True(App.WaitFor(() => !file.Visible && live.Visible));

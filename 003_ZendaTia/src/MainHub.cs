@@ -1026,11 +1026,12 @@ namespace ZendaTia
             }
         }
 
-        // On line, or on its port with a window in use that is still loading (its status then
-        // reads "Loading ..."): the window the lists created for it.
+        // On line, or with a window in use that is still loading ("Loading GUI ..." / "Loading Data ...",
+        // with their retries): the window the lists created for it. Judged by the status this tick
+        // began with, as a window may finish its data load later in the same tick.
         private bool SelectListTakes(ProductDir Item)
         {
-            return (Item.Connect_Status == strOnLine) || ((Item.product_form != null) && Item.Selected && (Item.ActiveComPort.Length > 0) && !Item.product_form.DataLoaded);
+            return (Item.Connect_Status == strOnLine) || (Item.Selected && Item.Connect_Status.Contains("Loading "));
         }
 
         public bool FinalSelectList()
