@@ -78,6 +78,12 @@ namespace Tests
                 Assert.Equal(new[] { "0:12.5", "1.5:-3", "3:7" }, Points(f.TraceList[0]));
                 Assert.Equal(new[] { "1:1", "2.5:1", "2.5:0" }, Points(f.TraceList[1]));
             }
+            // A digital record, six bytes, that ends the file is read too.
+            string fn = WriteDqi(dir, "c.dqi");
+            using (BinaryWriter w = new BinaryWriter(File.Open(fn, FileMode.Append)))
+                Rec(w, 350000, 130, 1);
+            using (Form1 f = new Form1(new[] { fn }))
+                Assert.Equal(new[] { "1:1", "2.5:1", "2.5:0", "3.5:0", "3.5:1" }, Points(f.LoadFiles().Single().traces[2]));
             Directory.Delete(dir, true);
         }
 

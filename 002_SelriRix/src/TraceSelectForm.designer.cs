@@ -44,7 +44,7 @@ namespace SelriRix
                     t.filename = Path.GetFileName(fn);
                     traces.Add(t);
                 }
-                while (fs.Length - fs.Position >= 8)
+                while (fs.Length - fs.Position >= 6)
                 {
                     uint u = (uint)fs.ReadByte();
                     u |= ((uint)fs.ReadByte() << 8);
