@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 namespace ZendaTia
 {
     public class cGageData
@@ -117,6 +118,8 @@ namespace ZendaTia
             bool bNonStandard = false;
             string strList = "";
             List<cUnitLang> langList = GetLangList();
+            if (langList == null)
+                return "";
             foreach (cUnitLang LnVar in langList)
             {
                 if (LnVar != null)
@@ -125,7 +128,7 @@ namespace ZendaTia
                     double userMax = LnVar.UserMax;
                     if ((UserMin != LnVar.GageMin) || (userMax != LnVar.GageMax))
                     {
-                        strList += UserMin.ToString() + "," + userMax.ToString();
+                        strList += UserMin.ToString(CultureInfo.InvariantCulture) + "," + userMax.ToString(CultureInfo.InvariantCulture);
                         bNonStandard = true;
                     }
                     strList += ";";
@@ -156,8 +159,8 @@ namespace ZendaTia
                         string strMax = strEntry[1];
                         double dMin = 0.0;
                         double dMax = 0.0;
-                        double.TryParse(strMin, out dMin);
-                        double.TryParse(strMax, out dMax);
+                        double.TryParse(strMin, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dMin);
+                        double.TryParse(strMax, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dMax);
                         cUnitLang langVar = get_language_var(Langidx);
                         if (langVar != null)
                         {
