@@ -139,8 +139,10 @@ namespace ZendaTia
 
         public void ShutDown()
         {
-            // Every port is asked to close first, then the finder thread stops, and the connect
-            // thread stops last.
+            // The connect thread stops first and asks its ports to close as it exits. Any port
+            // still listed is then asked to close, and the finder thread stops last.
+            CloseConnectThread();
+
             foreach(cConnect MyConnect in ConnectList)
             {
                 MyConnect.RequestClosePort();
@@ -158,8 +160,6 @@ namespace ZendaTia
 
                 port_find = null;
             }
-
-            CloseConnectThread();
         }
 
         public void Timer_100()
@@ -456,7 +456,12 @@ namespace ZendaTia
             }
 
             // The list is only emptied after the loop has exited, so no tick or receive step is
-            // still walking it.
+            // still walking it. Each connection is asked to close its port first.
+            foreach (cConnect MyConnect in ConnectList)
+            {
+                MyConnect.RequestClosePort();
+            }
+
             ConnectList.Clear();
 
             ConnectThreadClosed = true;
@@ -795,7 +800,14 @@ namespace ZendaTia
             if (Sleeping)
             {
                 Sleeping = false;
+
+                foreach (cConnect MyConnect in ConnectList)
+                {
+                    MyConnect.RequestClosePort();
+                }
+
                 ConnectList.Clear();
+                return;
             }
 
             foreach (string MyPort in UsbPortList)
