@@ -238,7 +238,7 @@ namespace ZendaTia
         // This routine copies the srcBytes into a new field, up to the first EndMatch character
         private byte[] CopyToMatch(byte[] srcBytes, char EndMatch)
         {
-            int first = 1, last = srcBytes.Length;
+            int last = srcBytes.Length, first = last;
             for (int i = 0; i < last; i++)
             {
                 if (srcBytes[i] == EndMatch) { first = i; break; }
@@ -398,7 +398,7 @@ namespace ZendaTia
                         {
                             SendAckTp(rxmsg, j1939_tp);
                             // The version text ends at the first newline. If none is found the
-                            // copy length stays 1, so only the first byte is kept.
+                            // whole buffer is kept.
                             byte[] trimmedBytes = CopyToMatch(j1939_tp.MffData, '\n');
                             String MyString = Encoding.Default.GetString(trimmedBytes);
                             strMffReply = MyString;
