@@ -123,8 +123,12 @@ namespace ZendaTia
         {
             // The close box only hides the window so the same instance can be shown again, which
             // is what button1 does too.
-            this.Visible = false;
-            e.Cancel = true;    // this cancels the close event.
+            FormClosingEventArgs fe = e as FormClosingEventArgs;
+            if (fe == null || fe.CloseReason == CloseReason.UserClosing)
+            {
+                this.Visible = false;
+                e.Cancel = true;    // this cancels the close event.
+            }
             base.OnClosing(e);
         }
 
