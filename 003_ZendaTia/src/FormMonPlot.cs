@@ -329,13 +329,17 @@ namespace ZendaTia
         }
 
         /// <summary>
-        /// Closing only hides the window and cancels, so the same instance, its channel list and
-        /// its plot history survive and can be shown again.
+        /// A user close only hides the window and cancels, so the same instance, its channel list
+        /// and its plot history survive and can be shown again.
         /// </summary>
         protected override void OnClosing( System.ComponentModel.CancelEventArgs e )
         {
-            Visible = false;
-            e.Cancel = true;
+            FormClosingEventArgs fe = e as FormClosingEventArgs;
+            if( fe == null || fe.CloseReason == CloseReason.UserClosing )
+            {
+                Visible = false;
+                e.Cancel = true;
+            }
             base.OnClosing( e );
         }
 
