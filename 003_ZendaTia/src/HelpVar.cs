@@ -53,7 +53,7 @@ namespace ZendaTia
                         {
                             // Each line is "number;text". A line without a semicolon is taken as a
                             // continuation of the current entry.
-                            elements = line.Split(';');
+                            elements = line.Split(new char[] { ';' }, 2);
                             if (elements.Length >= 2)
                             {
                                 int.TryParse(elements[0], out current_line);
