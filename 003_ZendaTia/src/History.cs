@@ -178,9 +178,9 @@ namespace ZendaTia
         {
             // Resuming from a plain pause keeps the frozen time list; only a stop clears it, and
             // each channel clears its own history on play after stop.
+            PauseActive = false;
             if (StopActive)
             {
-                PauseActive = false;
                 StopActive = false;
                 PauseTimeList.Clear();
             }
@@ -724,9 +724,9 @@ namespace ZendaTia
         private double RoundDownDp(double MyMin)
         {
 
-            // Shifts left by NumberDp places, truncates, shifts back: 3.78 at 1 dp becomes 3.7.
+            // Shifts left by NumberDp places, rounds down, shifts back: 3.78 at 1 dp becomes 3.7.
             for (int i = Math.Min(NumberDp, 100); i-- > 0; MyMin *= 10) ;
-            MyMin = (int)(MyMin);//truncate
+            MyMin = Math.Floor(MyMin);//round down
 
             for (int i = Math.Min(NumberDp, 100); i-- > 0; MyMin /= 10) ;
             return MyMin;
