@@ -1005,13 +1005,13 @@ namespace ZendaTia
             if ((message.Msg == 536))
             {
                 // The power event code is carried in WParam. SleepTimer stays 1 from the suspend
-                // notice until event 0x0011 sets it back to 0.
+                // notice until a resume event (0x0007 or 0x0012) sets it back to 0.
                 int pc_power = message.WParam.ToInt32();
                 
                 if (pc_power == 0x0004 && main_hub != null) //PBT_APMSUSPEND
                     main_hub.SleepTimer = 1;    // test_result will equal 1 if sleeping at start
 
-                if (pc_power == 0x0011 && main_hub != null)
+                if ((pc_power == 0x0007 || pc_power == 0x0012) && main_hub != null) //PBT_APMRESUMESUSPEND, PBT_APMRESUMEAUTOMATIC
                     main_hub.SleepTimer = 0;    // test_result will equal 0 if woke some time next second
            }                                
 			
