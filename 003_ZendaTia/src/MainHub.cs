@@ -1189,13 +1189,23 @@ namespace ZendaTia
             }
         }
 
+        private bool LogQueContains(string strMatch)
+        {
+            if (LogQue == null) return false;
+            lock (_mutex_log_que)
+            {
+                foreach (string MyStr in LogQue)
+                    if (MyStr.Contains(strMatch))
+                        return true;
+            }
+            return false;
+        }
+
         public bool ModuleOnBootloaderState03(string partN, string serialN)
         {
-            string BootMsg = RemoveFromLogQue();
-            Console.WriteLine("LOG " + BootMsg);
-            if(BootMsg.Contains(ConnectConstants.BootResponse03PnSn))
+            if (LogQueContains(ConnectConstants.BootResponse03PnSn))
                 return true;
-            if(BootMsg.Contains(ConnectConstants.PnSn07))
+            if (LogQueContains(ConnectConstants.PnSn07))
                 return true;
             Connect_Hub.SendMsg(partN, serialN, "PGN", ConnectConstants.BootCommand03ReqPnSn);
             return false;
@@ -1203,9 +1213,7 @@ namespace ZendaTia
 
         public bool ModuleOnBootloaderState07(string partN, string serialN)
         {
-            string BootMsg = RemoveFromLogQue();
-            Console.WriteLine("LOG2 " + BootMsg);
-            if (BootMsg.Contains(ConnectConstants.PnSn07))
+            if (LogQueContains(ConnectConstants.PnSn07))
                 return true;
             Connect_Hub.SendMsg(partN, serialN, "PGN", ConnectConstants.ReqPnSn07);          
             return false;
