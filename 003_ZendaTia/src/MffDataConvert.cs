@@ -159,7 +159,7 @@ namespace ZendaTia
 		}
 		
 		/// <summary>
-		/// Collects every variable on table screens (0107 and 0128), both from field 3.
+		/// Collects every variable on table screens, 0107 from field 2 and 0128 from field 3.
 		/// </summary>
 		private List<string> GetTableList(List<string> MffList)
 		{
@@ -168,7 +168,7 @@ namespace ZendaTia
 			
 			foreach (string SetString in SetList)
 			{
-				string ButtonList = ExtractField(SetString, SCN_VAR_INDEX, ';');
+				string ButtonList = ExtractField(SetString, 2, ';');
 				ButtonList = ParentProduct.ExpandAll(ButtonList);
 				string[] SingleVarArray = ButtonList.Split(new char[] { ',' });
 				foreach (string SingleVar in SingleVarArray)
@@ -503,7 +503,7 @@ namespace ZendaTia
 				foreach (string RebuiltString in RebuildVarList) {
 					string RebuildVarInfo = ExtractField(RebuiltString, 2, ';');
 					string RebuildTableUnitId = ExtractField(RebuildVarInfo, 6, ',');
-					string RebuildBytesPerTableElement = FindUnitPgn(MffFileList, RebuildTableUnitId);
+					string RebuildBytesPerTableElement = FindUnitPgn(MffProdList, RebuildTableUnitId);
 					string FileDataStr = ExtractField(strFileDataPgn, 3, ';');
 					// Each table element takes the unit's byte count in characters, with a minimum
 					// of 2. For example, a count of 4 splits "00640032" into "0064" and "0032".
@@ -532,6 +532,7 @@ namespace ZendaTia
 					
 					if (ScreenDataPgn.Length > 0) {
 						ProdFilledList.Add(FileVarType);
+						return ScreenDataPgn;
 					}
 				}
 			}
@@ -587,7 +588,7 @@ namespace ZendaTia
 					int XferPointStrIncrementX = FindByteCnt(XferPointTablePointUnitXId);
 					
 					string InstallPointData = "";
-					while (XferPointDataStr.Length > 0)
+					while (XferPointDataStr.Length > 0 && (XferPointStrIncrementY > 0 || XferPointStrIncrementX > 0))
 					{
 						string PointDataY = "";
 						string PointDataX = "";
@@ -625,6 +626,7 @@ namespace ZendaTia
 					if(ScreenDataPgn.Length > 0)
 					{
 						ProdFilledList.Add(FileVar);
+						return ScreenDataPgn;
 					}
 				}
 			}
@@ -717,7 +719,7 @@ namespace ZendaTia
 					string ButtonList = ExtractField(strPgn, 2, ';');
 					string ExpandedList = ParentProduct.ExpandAll(ButtonList);
 					string[] ButtonListArray = ExpandedList.Split(new char[] { ',' });
-					if (RowIndex < ButtonListArray.Length) {
+					if (RowIndex < FullTabArray.Length) {
 						string strTabIndex = FullTabArray[RowIndex];
 						int TabIndex = 0;
 						int.TryParse(strTabIndex, out TabIndex);
