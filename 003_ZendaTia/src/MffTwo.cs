@@ -22,10 +22,10 @@ namespace ZendaTia
         private List<String> Mff2PlotList;
         private List<String> Mff2GridList;
         private List<String> Mff2BallList;
-        private List<cVarTab> Mff2SettingsTabList;
-        private List<cVarTab> Mff2TableTabList;
-        private List<cVarTab> Mff2PlotTabList;
-        private List<cVarTab> Mff2NotesTabList;
+        private List<cVarTab> Mff2SettingsTabList = new List<cVarTab>();
+        private List<cVarTab> Mff2TableTabList = new List<cVarTab>();
+        private List<cVarTab> Mff2PlotTabList = new List<cVarTab>();
+        private List<cVarTab> Mff2NotesTabList = new List<cVarTab>();
         private int Mff2Count;
         private int SettingsSelect=1;
         private int TableSelect=1;
@@ -41,9 +41,9 @@ namespace ZendaTia
 
         public void Mff2DecodeMff(String Buff, Boolean LiveUnit)
         {
-            // Messages shorter than five characters are dropped; a message of five or six
-            // characters still reaches the two-character read at index 5 and throws.
-            if (Buff.Length < 5) { return; }
+            // Messages shorter than seven characters are dropped, since they cannot hold the
+            // two-character read at index 5.
+            if (Buff.Length < 7) { return; }
             if (Buff[0] == 'H') 
             {
                 int PduSa = 0;
@@ -126,7 +126,7 @@ namespace ZendaTia
             if (variableArray.Length > 1) { xySel = variableArray[1]; }
             
             // This lookup is against the maps filled during the last layout replay, so an edit
-            // sent before any layout replay throws on the null lists.
+            // sent before any layout replay finds no tab.
             String inTab = GetTabFromVariable(tabDest);
 
             if (tabDest.StartsWith("S"))
