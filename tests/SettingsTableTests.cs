@@ -301,6 +301,12 @@ namespace Tests
             Select(p, 1, 3, 2, 3, 3, 3, 4, 3);
             App.Ui(() => Call(p, "InterpolateLeftRight"));
             Assert.Equal("50 65 80 95/30 40 50 60/10 15 20 25", Cells(p));
+            // Corners: the columns between the edge rows run from the edges just filled.
+            EditCell(p, 2, 1, "0");
+            EditCell(p, 3, 1, "0");
+            Select(p, 1, 1, 4, 3);
+            App.Ui(() => Call(p, "InterpolateCorners"));
+            Assert.Equal("50 65 80 95/30 40 50 60/10 15 20 25", Cells(p));
         }
 
         [Fact]
@@ -331,7 +337,8 @@ namespace Tests
             PageTable p = Table(pf, "T1");
             string csv = App.Ui(() => p.GetExportTable());
             Assert.Contains("Data\n,,,1000,2500,4000,6000\n\n,100,,50,65,80,95\n,50,,30,40,50,60\n,0,,10,15,20,25\nNotes\n", csv);
-            List<string> lines = csv.Replace(",100,,50,", ",100,,51,").Replace(",6000\n", ",7000\n").Split('\n').ToList();
+            // A data row more than the table has is left out.
+            List<string> lines = csv.Replace(",100,,50,", ",100,,51,").Replace(",6000\n", ",7000\n").Replace(",0,,10,15,20,25\n", ",0,,10,15,20,25\n,-50,,1,2,3,4\n").Split('\n').ToList();
             App.Ui(() => p.ImportTable(lines));
             TableVar t1 = App.Ui(() => pf.FindTableVar("T1"));
             Assert.Equal(51, App.Ui(() => t1.get_raw_data(3, 1)));

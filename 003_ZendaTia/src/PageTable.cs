@@ -1550,7 +1550,7 @@ namespace ZendaTia
                                                     // Row -1 with column -1 (the empty corner field of
                                                     // the axis line) is skipped; every other combination
                                                     // is stored.
-                                                    if (RowSel > 0 || colSel > 0)
+                                                    if ((RowSel > 0 || colSel > 0) && MyRow < TableGrid.RowCount)
                                                     {
                                                         // Values are parsed as display text using IsEnglish
                                                         // from the file, so a file written in the other unit
@@ -1976,9 +1976,11 @@ namespace ZendaTia
                 {
                     List<cUndoData> UndoDataList = new List<cUndoData>();
                     // The top and bottom edges are interpolated first, then every column between
-                    // them. The column pass reads its end values from the grid.
+                    // them. The column pass reads its end values from the grid, so the grid is
+                    // refreshed between the passes.
                     InterpolateRow(FirstRow, FirstCol, LastCol, UndoDataList);
                     InterpolateRow(LastRow, FirstCol, LastCol, UndoDataList);
+                    ShowGuiData();
                     for (int col = FirstCol; col <= LastCol; col++)
                         InterpolateColumn(col, FirstRow, LastRow, UndoDataList);
                     if (UndoDataList.Count > 0)
@@ -1997,9 +1999,9 @@ namespace ZendaTia
             if (objTable != null)
             {
                 double dblTop;
-                // End values are read from the grid, which is refreshed only by ShowGuiData after
-                // the whole command. Inside one command, later lines read values as they were
-                // before the command.
+                // End values are read from the grid, which is refreshed only by ShowGuiData.
+                // Without a ShowGuiData in between, later lines in one command read values as
+                // they were before the command.
                 Double.TryParse(TableGrid[col, FirstRow].Value.ToString(), out dblTop);
                 double dblBottom;
                 Double.TryParse(TableGrid[col, LastRow].Value.ToString(), out dblBottom);
