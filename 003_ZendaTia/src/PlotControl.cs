@@ -202,7 +202,10 @@ namespace ZendaTia
             {
                 try
                 {
+                    Bitmap OldImg = bgimg;
                     bgimg = new Bitmap(DrawWide, DrawHigh, e.Graphics);
+                    if (OldImg != null)
+                        OldImg.Dispose();
                     Graphics gr = Graphics.FromImage(bgimg);
                     gr.Clear(Mycolor);
 
@@ -213,6 +216,7 @@ namespace ZendaTia
                     DrawZeroX(gr);
                     DrawZeroY(gr);
                     DrawRefLines(gr);
+                    gr.Dispose();
                     SetScrollBars();
 
                     // Recorded only after every step succeeded. If the bitmap cannot be built, the
@@ -1151,7 +1155,7 @@ namespace ZendaTia
 
                     if (keyData.Equals(Keys.Delete))
                     {
-                        if (DisplayPointList.Count > min)
+                        if (count > min && DisplayPointList.Count > 0)
                         {
                             MyVar.RemoveDataPoint(MyVar.TraceSelected, DisplayPointList[0]);
                             PlotDataChange = true;
@@ -1324,6 +1328,13 @@ namespace ZendaTia
                     DisplayPointList.Reverse();
                     foreach (int DotIndex in DisplayPointList)
                     {
+                        PlotVar MyVar = ParentProduct.FindPlotVar(strPlotVariable);
+                        if (MyVar != null)
+                        {
+                            int PointCount = MyVar.GetPointCount(MyVar.TraceSelected);
+                            if (PointCount <= 1 || PointCount <= ParentPlot.GetMinPoints())
+                                break;
+                        }
                         DeleteDot(DotIndex);
                     }
                     DisplayPointList.Clear();
@@ -1855,7 +1866,7 @@ namespace ZendaTia
                     if (MousePointSelected > 1)
                         xDrawDotMin = MyVar.GetDataPoint(MyVar.TraceSelected, MousePointSelected - 1).X + 1;
 
-                    if (MousePointSelected <= count)
+                    if (MousePointSelected < count)
                         xDragDotMax = MyVar.GetDataPoint(MyVar.TraceSelected, MousePointSelected + 1).X - 1;
 
                     BeginMouseX = e.X;
