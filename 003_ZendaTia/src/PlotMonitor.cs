@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 using ZendaTia;
 
@@ -126,7 +127,7 @@ namespace ZendaTia
                     // Line format is index,minActive,maxActive,min,max with the flags as 0 or 1,
                     // read back by position in LoadMonPlotMinMax, e.g. "3,1,0,-5,20". An unknown
                     // channel returns an empty string.
-                    strIniLine = RowIndex.ToString() + "," + strActiveMin + "," + strActiveMax + "," + lpMonChan.UserMinY.ToString() + "," + lpMonChan.UserMaxY.ToString();
+                    strIniLine = RowIndex.ToString() + "," + strActiveMin + "," + strActiveMax + "," + lpMonChan.UserMinY.ToString(CultureInfo.InvariantCulture) + "," + lpMonChan.UserMaxY.ToString(CultureInfo.InvariantCulture);
                 }
                 RowIndex++;
             }
@@ -165,11 +166,11 @@ namespace ZendaTia
             }
             if (lpStr.Length > 3)
             {
-                double.TryParse(lpStr[3], out dUserMin);
+                double.TryParse(lpStr[3], NumberStyles.Float, CultureInfo.InvariantCulture, out dUserMin);
             }
             if (lpStr.Length > 4)
             {
-                double.TryParse(lpStr[4], out dUserMax);
+                double.TryParse(lpStr[4], NumberStyles.Float, CultureInfo.InvariantCulture, out dUserMax);
             }
 
             if (monHistory != null)
@@ -603,8 +604,8 @@ namespace ZendaTia
             // px on an 800 px wide control. Smaller boxes leave the channel scales unchanged.
             if ((xfinish - xbegin > this.Width / 16) && (ybegin - yfinish > this.Height / 16))
             {
-                yBeginZoomRatio = yScreenToRatio(MyStartY);
-                yEndZoomRatio = yScreenToRatio(MyEndy);
+                yBeginZoomRatio = yScreenToRatio(yfinish);
+                yEndZoomRatio = yScreenToRatio(ybegin);
                 if (monHistory != null)
                 {
                     if (monHistory.MonChanList != null)
