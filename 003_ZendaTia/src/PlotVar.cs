@@ -855,6 +855,7 @@ namespace ZendaTia
         {
             string HexPoint = "";
             PointD MyPoint = GetDataPoint(TraceSel, PointSel);
+            Init_Units_Limits();
             if (_x_unit != null)
             {
                 string FmtX = _x_unit.get_format();
