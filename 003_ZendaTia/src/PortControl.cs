@@ -204,8 +204,8 @@ namespace ZendaTia
 
         /// <summary>
         /// The queue is cleared first so nothing more is handed to the send thread while it winds
-        /// down. The standard close always runs; for CAN ports that is what sets
-        /// PortOpenThreadClosed.
+        /// down. The standard close always runs; for CAN ports, and when no standard open thread
+        /// is running, that is what sets PortOpenThreadClosed.
         /// </summary>
         public void ClosePortOpenThread()
             {
@@ -219,7 +219,7 @@ namespace ZendaTia
 
         /// <summary>
         /// Blocks until the port-open thread reports that it has finished, or until the close path
-        /// sets the flag for CAN ports.
+        /// sets the flag when no standard open thread is running or it had to be aborted.
         /// </summary>
         public void EndPortConnect()
             {
@@ -275,9 +275,11 @@ namespace ZendaTia
                         {
                         if (this.zyl_serial_port != null)
                             {
-                            // For Zyl ports the data is cleared whatever zylStrToPort returns.
-                            this.zylStrToPort(this.PortSendData);
-                            this.PortSendData = "";
+                            // For Zyl ports the data is cleared only when zylStrToPort accepts it.
+                            if (this.zylStrToPort(this.PortSendData))
+                                {
+                                this.PortSendData = "";
+                                }
                             }
                         }
                     else
@@ -440,9 +442,10 @@ namespace ZendaTia
                 if (PortOpenThreadClosed==false)
                     {
                     MessageBox.Show("Failed to close stdPortOpenThread for port = " + this.PortName);
+                    PortOpenThreadClosed = true;
                     }
                 }
-            else if (this.PortName.StartsWith("CAN"))
+            else
                 { PortOpenThreadClosed = true; }
             }
 
