@@ -618,6 +618,7 @@ namespace ZendaTia {
                 }
                 if (xfer_file_fs != null) {
                     xfer_file_fs.Close();
+                    xfer_file_fs = null;
                 }
                 main_hub.UnHideAll();
             }
@@ -732,9 +733,10 @@ namespace ZendaTia {
                                 // "Cancel" is what UseOldImport returns when its dialog is not
                                 // confirmed. That clears this file's transfer mark, so it is left
                                 // out of the viewer list, and the batch moves on. Any other name
-                                // opens that earlier copy.
+                                // opens that earlier copy and also clears the transfer mark.
                                 if (PhName != "Cancel") {
                                     StartIxmetorReview("\"" + PhName + "\" ");
+                                    recording_list[xfer_file_idx].Xfer = false;
                                 }
                                 if (PhName == "Cancel") {
                                     recording_list[xfer_file_idx].Xfer = false;
