@@ -105,9 +105,9 @@ namespace ZendaTia
         // ==================================================================
         public void Mff3DecodeMff(string Buff, bool LiveUnit)
         {// Parse multi-line message
-            // Anything shorter than five characters cannot carry the 'H' lead and header, so it is
-            // dropped without logging or an error display.
-            if (Buff.Length < 5)
+            // Anything shorter than seven characters cannot carry the 'H' lead, header and command,
+            // so it is dropped without logging or an error display.
+            if (Buff.Length < 7)
             {
                 return;
             }
