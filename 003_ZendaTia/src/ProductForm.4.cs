@@ -929,7 +929,13 @@ namespace ZendaTia
                     {
                         FileName += ".mff";
                     }
-                    FileWriteMff(FileName, CheckLimits);
+                    string ErrMsg = CheckLimits ? CheckSendLimits() : "";
+                    if (ErrMsg.Length > 0 && !AskToSave(ErrMsg))
+                    {
+                        cSaveFileDialog1.Dispose();
+                        return "";
+                    }
+                    FileWriteMff(FileName, false);
                     // The status label only changes when the product S/N equals main_hub.strFile.
                     if (GetProductSn() == main_hub.strFile)
                     {
