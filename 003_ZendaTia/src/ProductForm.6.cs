@@ -185,9 +185,16 @@ namespace ZendaTia
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             // Closing is cancelled by default, so the close box only hides the window. It really
-            // closes only during a hub-wide shutdown, and then the product preferences are saved
-            // first.
+            // closes only during a hub-wide or Windows shutdown, and then the product preferences
+            // are saved first.
             e.Cancel = true;
+            if (e.CloseReason == CloseReason.WindowsShutDown)
+            {
+                SaveProductIni();
+                e.Cancel = false;
+                base.OnFormClosing(e);
+                return;
+            }
             if (e.CloseReason != CloseReason.WindowsShutDown)
             {
                 if (main_hub.ShutDownActive)
