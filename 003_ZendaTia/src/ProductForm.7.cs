@@ -790,8 +790,8 @@ namespace ZendaTia
 			List<string> foundList = new List<string>();
 			foreach(string strTabs in TabLocList)
 			{
-				// This is a plain string prefix match, so the prefix "1,1" also matches "1,10,3".
-				if(strTabs.StartsWith(strPrefix)) foundList.Add(strTabs);
+				// The prefix must be followed by a comma, so the prefix "1,1" does not match "1,10,3".
+				if(strTabs.StartsWith(strPrefix + ",")) foundList.Add(strTabs);
 			}
 			return foundList;
 		}
