@@ -1117,9 +1117,9 @@ namespace ZendaTia
             string[] strList = Buff.Split(new char[] { '[', ']' });
             if (strList.Length == 3)
             {
-                // The bracket body must split on single spaces into exactly three parts, so "[ 447
-                // 1 3 ]" with padding spaces yields five parts and expands to an empty string.
-                string[] strParts = strList[1].Split(new char[] { ' ' });
+                // The bracket body must split on spaces into exactly three parts; padding spaces
+                // as in "[ 447 1 3 ]" are ignored.
+                string[] strParts = strList[1].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (strParts.Length == 3)
                 {
@@ -1160,11 +1160,11 @@ namespace ZendaTia
                 // An out-of-range count is reported and then treated as zero, so the result is 0.
                 ByteCnt = 0;
             }
-            // Reads only the first ByteCnt characters as hex digits, most significant first;
-            // "01020304" with 2 gives 0x01. Input shorter than ByteCnt returns 0.
-            if ( HexStr.Length >= ByteCnt )
+            // Reads the first two characters per byte as hex digits, most significant first;
+            // "01020304" with 2 gives 0x0102. Input shorter than that returns 0.
+            if ( HexStr.Length >= ByteCnt * 2 )
             {
-                for (int i = 0; i < ByteCnt; i++)
+                for (int i = 0; i < ByteCnt * 2; i++)
                 {
                     int hex_digit;
                     hex_digit = HexStr[i];
@@ -1173,8 +1173,8 @@ namespace ZendaTia
                     hex_digit -= 0x30;
                     if (hex_digit > 9)
                         hex_digit -= 0x07;
-                    // Each character adds one nibble, so 8 characters fill 32 bits; the cap of 8
-                    // keeps the shift within the ulong.
+                    // Each character adds one nibble, so 8 bytes (16 characters) fill 64 bits; the
+                    // cap of 8 keeps the shift within the ulong.
                     result <<= 4;
                     result += (ulong)hex_digit;
                 }
