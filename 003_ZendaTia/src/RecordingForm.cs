@@ -53,8 +53,12 @@ namespace ZendaTia
         {
             // Closing from the title bar only hides the form, so the same instance is kept and
             // shown again by ShowForm.
-            Visible = false;
-            e.Cancel = true;    // this cancels the close event.
+            FormClosingEventArgs fe = e as FormClosingEventArgs;
+            if (fe == null || fe.CloseReason == CloseReason.UserClosing || fe.CloseReason == CloseReason.None)
+            {
+                Visible = false;
+                e.Cancel = true;    // this cancels the close event.
+            }
              base.OnClosing(e);
         }
 
