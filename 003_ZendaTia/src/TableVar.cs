@@ -114,8 +114,8 @@ namespace ZendaTia
 
 		/// <summary>
 		/// Format B is ";Id;xAxis,yAxis,dataUnits;enable;help". Both counts come from the named
-		/// axis variables. A missing axis is reported in a message box, but the GetCellCnt call
-		/// after it still dereferences the null.
+		/// axis variables. A missing axis is reported in a message box, and its count stays at
+		/// 0.
 		/// </summary>
 		private void DecodeTableB(string strPgn)
 		{
@@ -146,8 +146,8 @@ namespace ZendaTia
 			if (_x_axis_var == null) MessageBox.Show("Missing Axis Variable " + _str_x_axis);
 			if (_y_axis_var == null) MessageBox.Show("Missing Axis Variable " + _str_y_axis);
 
-			_col_cnt = _x_axis_var.GetCellCnt(); // Column Count
-			_row_cnt = _y_axis_var.GetCellCnt(); // Row Count
+			if (_x_axis_var != null) _col_cnt = _x_axis_var.GetCellCnt(); // Column Count
+			if (_y_axis_var != null) _row_cnt = _y_axis_var.GetCellCnt(); // Row Count
 		}
 
 		/// <summary>
@@ -180,7 +180,7 @@ namespace ZendaTia
 				}
 				_x_axis_var = ParentProduct.FindAxisVar(_str_x_axis);
 				if (_x_axis_var == null) MessageBox.Show("Missing Axis Variable " + _str_x_axis);
-				_col_cnt = _x_axis_var.GetCellCnt(); // Column Count
+				else _col_cnt = _x_axis_var.GetCellCnt(); // Column Count
 			}
 			if (strEntries.Length > 3)
 			{
@@ -194,7 +194,7 @@ namespace ZendaTia
 				}
 				_y_axis_var = ParentProduct.FindAxisVar(_str_y_axis);
 				if (_y_axis_var == null) MessageBox.Show("Missing Axis Variable " + _str_y_axis);
-				_row_cnt = _y_axis_var.GetCellCnt(); // Row Count
+				else _row_cnt = _y_axis_var.GetCellCnt(); // Row Count
 			}
 
 			if (strEntries.Length > 4) _str_data_units = strEntries[4];
