@@ -101,8 +101,10 @@ namespace ZendaTia
             for (int Tsel = SubArray.Length; Tsel > 0; --Tsel)
             {
                 string SubItem = SubArray[Tsel - 1];
-                if (SubItem.Length > 1)
-                    double.TryParse(SubItem.Substring(1), out Tdbl);
+                Tdbl = 0.0;
+                for (int Tidx = 0; Tidx < Tsel; ++Tidx)
+                    if (SubArray[Tidx].Length > 1)
+                        double.TryParse(SubArray[Tidx].Substring(1), out Tdbl);
                 if (SubItem.StartsWith("*"))
                 {
                     // A zero multiplier is treated as 1 so the division cannot produce infinity.
