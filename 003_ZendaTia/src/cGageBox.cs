@@ -511,7 +511,10 @@ namespace ZendaTia
 							// Any exception while building the face is caught and ignored here.
 							try
 							{
+								Bitmap OldImg = bgimg;
 								bgimg = new Bitmap(Width,Height,e.Graphics);
+								if (OldImg != null)
+									OldImg.Dispose();
                               
 								g = Graphics.FromImage(bgimg);
 
@@ -540,6 +543,7 @@ namespace ZendaTia
 									//********************************
 									DrawDialTic(g);
 								}
+								g.Dispose();
 							}
 							catch
 							{
