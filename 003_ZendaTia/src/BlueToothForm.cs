@@ -696,9 +696,11 @@ namespace ZendaTia
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
 			HideBox();
-			// Closing is cancelled and the window is only hidden, so the same instance can be
+			// A user close is cancelled and the window is only hidden, so the same instance can be
 			// shown again through ParentProduct.BlueToothBox.
-			e.Cancel = true;				// Cancel the close
+			FormClosingEventArgs fe = e as FormClosingEventArgs;
+			if(fe == null || fe.CloseReason == CloseReason.UserClosing)
+				e.Cancel = true;				// Cancel the close
 			base.OnClosing(e);
 		}
 		

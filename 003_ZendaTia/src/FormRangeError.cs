@@ -41,9 +41,13 @@ namespace ZendaTia
 
     protected override void OnClosing(CancelEventArgs e)
     {
-      this.Visible = false;
-      this.ErrorText.Text = "";
-      e.Cancel = true;
+      FormClosingEventArgs fe = e as FormClosingEventArgs;
+      if (fe == null || fe.CloseReason == CloseReason.UserClosing)
+      {
+        this.Visible = false;
+        this.ErrorText.Text = "";
+        e.Cancel = true;
+      }
       base.OnClosing(e);
 
     } // end of OnClosing method
