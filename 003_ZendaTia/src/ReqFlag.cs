@@ -1,7 +1,7 @@
 namespace ZendaTia
 {
     /// <summary>
-    /// The requests a product window sends; BuildReq (ProductForm.8.cs) turns each into its message.
+    /// The requests a product window sends; BuildReq (ProductForm.Layout.cs) turns each into its message.
     /// </summary>
     public enum ReqFlag
     {

@@ -1,7 +1,7 @@
 // Stand-in for the product's data-acquisition recorder (group 05). Its recordings are files in a
 // folder of its own (<dir>/device-<sn>/recordings), made afresh when it is first asked, from its
 // monitor channels sampled over time, in the .dqi record layout the viewer reads. It answers as
-// ProductForm.2.cs reads the replies:
+// ProductForm.Recordings.cs reads the replies:
 //   0501;0;12;    -> 0512;0,<free space in KB, hex>;
 //   0501;0;13;    -> 0513;<n>,<name>,<size in KB, hex>; per recording, then 050B;0;
 //                    (050B;4; "no file" when it holds none)
