@@ -1,7 +1,7 @@
 // Stand-in for the product's application: its identity, its product definition (the GUI lines
 // "HF92B01xx" of an .mff file), the data it holds (the file's 0203 and 0209 records, changed by
 // what ZendaTia writes and read back) and the live monitor values it computes from its clock.
-// Groups 01, 02 and 0E of the product protocol, as cConnect, C__ConnectHub and ProductForm send
+// Groups 01, 02 and 0E of the product protocol, as cConnect, cConnectHub and ProductForm send
 // and read them.
 using System;
 using System.Collections.Generic;
