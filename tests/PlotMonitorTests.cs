@@ -11,7 +11,7 @@ using ZendaTia;
 namespace Tests
 {
     /// <summary>
-    /// Plot, monitor, monitor-plot and gage pages, enable expressions and Algebra (issue 8), on the sample
+    /// Plot, monitor, monitor-plot and gage pages, enable expressions and Algebra, on the sample
     /// opened as File > Open does and on the device stand-in. Each test puts the product ini files back.
     /// </summary>
     [Collection("ZendaTia")]

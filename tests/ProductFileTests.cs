@@ -10,7 +10,7 @@ using ZendaTia;
 namespace Tests
 {
     /// <summary>
-    /// The product window (issues 5 and 6): File > Open of the sample, its pages filled by the window's
+    /// The product window: File > Open of the sample, its pages filled by the window's
     /// ticks, Save / Save As, the Edit and View menus, Export / Import and the decoder's error paths;
     /// with the device stand-in, the window opened from the main grid, Send To, Compare and Load.
     /// </summary>
