@@ -161,8 +161,8 @@ namespace ZendaTia
         }
         public void SetStop()
         {
-            // Stop overrides pause; the channels keep their paused copy and show it until play
-            // clears it.
+            // Stop overrides pause; the channels read their live list, which only an import fills
+            // while stopped (the product window passes no live sample then), until play clears it.
             PauseActive = false;
             StopActive = true;
             for (int i = 0; i < MonChanList.Count; i++)
