@@ -794,8 +794,8 @@ namespace ZendaTia
                 return;
             }
 
-            // When sleep ends, every connection is dropped and rebuilt from the current port
-            // lists. While sleeping, no ports are added, but dead or missing ports are still
+            // When sleep ends, every connection closes its port and is dropped, and the next pass
+            // rebuilds them from the current port lists. While sleeping, no ports are added, but dead or missing ports are still
             // removed.
             if (Sleeping)
             {
