@@ -315,6 +315,10 @@ namespace Tests
                 Type(page, 1, 1, "99", Keys.Escape);
                 Assert.True(App.WaitFor(() => "" + page.PlotDataGrid[1, 1].Value == "20"));
                 Assert.Equal("1000,10 2500,20 4000,28 6000,32 7000,44", App.Ui(() => Points(pv, 1)));
+                // The last row's cells emptied, then another point edited: the emptied point goes.
+                App.Ui(() => { page.PlotDataGrid[0, 4].Value = ""; page.PlotDataGrid[1, 4].Value = ""; });
+                Type(page, 1, 0, "11", Keys.Return);
+                Assert.Equal("1000,11 2500,20 4000,28 6000,32", App.Ui(() => Points(pv, 1)));
             });
         }
 
@@ -384,6 +388,10 @@ namespace Tests
                 // Base pasted onto Extra Advance, a device trace: its paste properties are asked first.
                 Modal<DialogUserValue>(() => Call(page, "PasteItem_Click", null, EventArgs.Empty), d => d.button1.PerformClick());
                 Assert.Equal(basePts, App.Ui(() => Points(pv, 2)));
+                // The copy pasted onto Base, with Cancel in its paste properties: Base stays as it was.
+                App.Ui(() => { RightClickTrace(page, page.PlotTraceList.IndexOf(page.PlotTraceList.Single(t => t.Name == "Extra Advance Copy"))); Call(page, "CopyItem_Click", null, EventArgs.Empty); RightClickTrace(page, 0); });
+                Modal<DialogUserValue>(() => Call(page, "PasteItem_Click", null, EventArgs.Empty), d => d.button2.PerformClick());
+                Assert.Equal(basePts, App.Ui(() => Points(pv, 1)));
                 // Rename Base.
                 App.Ui(() => RightClickTrace(page, 0));
                 Modal<DialogUserName>(() => Call(page, "RenameItem_Click", null, EventArgs.Empty), d => { d.TextBox1.Text = "Main"; d.AcceptButton.PerformClick(); });

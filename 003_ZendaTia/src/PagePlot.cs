@@ -2206,11 +2206,11 @@ namespace ZendaTia
                         PlotDataList.RemoveAt(RowIndex);
                         MyPlotVar.RemoveDataPoint(MyPlotVar.TraceSelected, RowToDelete);
                     }
-                    // RemoveDataPoint is called with the current list count, so it removes the
-                    // last point each time until the two counts agree.
+                    // RemoveDataPoint is called with the first point past the list, so it removes
+                    // the leftover old points until the two counts agree.
                     while (MyPlotVar.GetPointCount(MyPlotVar.TraceSelected) > PlotDataList.Count)
                     {
-                        MyPlotVar.RemoveDataPoint(MyPlotVar.TraceSelected, PlotDataList.Count);
+                        MyPlotVar.RemoveDataPoint(MyPlotVar.TraceSelected, PlotDataList.Count + 1);
                     }
                     MyPlotVar.SortTrace(MyPlotVar.TraceSelected);
                     MyPlotVar.RemoveDuplicates(MyPlotVar.TraceSelected);
@@ -3944,7 +3944,7 @@ namespace ZendaTia
 
         /// <summary>
         /// Three targets. A device trace under the mouse is overwritten after resampling, with
-        /// undo. A row at or past the device count creates an imported copy. No trace creates an
+        /// undo. A row past the device count creates an imported copy. No trace creates an
         /// imported copy too. The buffer is cleared afterwards, so one copy pastes once.
         /// </summary>
         private void PasteFromCopyBuffer()
@@ -3987,9 +3987,8 @@ namespace ZendaTia
                             ParentProduct.PlotEditTimer = 1;
                             ParentProduct.DataChange(MyPlotVar.Id, TraceSel, 0);
                         }
-                        // This test runs after the first branch. If TraceSel equals the trace
-                        // count, that trace is overwritten and a copy is also added.
-                        if (TraceSel >= MyPlotVar.TraceList.Count)
+                        // Imported traces are numbered past the device traces.
+                        if (TraceSel > MyPlotVar.TraceList.Count)
                         {
                             if (!strCopyName.EndsWith("Copy"))
                             {
@@ -4065,7 +4064,7 @@ namespace ZendaTia
 
         /// <summary>
         /// Fills strUserData1 to strUserData4 with the user's answers. On cancel, max points is
-        /// "0", which leaves the destination empty.
+        /// "0", which leaves the destination unchanged.
         /// </summary>
         private void GetPasteLimits(string strOffsetY, string strMinX, string strMaxX, string strMaxPoints, string strDstName, string strSrcName, string strError)
         {
@@ -4107,7 +4106,7 @@ namespace ZendaTia
                 strUserData1 = MyDialogUserValue.TextBox1.Text;
                 strUserData2 = MyDialogUserValue.TextBox2.Text;
                 strUserData3 = MyDialogUserValue.TextBox3.Text;
-                strUserData4 = "0";     // 0 max points holds copy unchanged
+                strUserData4 = "0";     // 0 max points holds the destination unchanged
             }
             MyDialogUserValue.Dispose();
         }
@@ -4235,8 +4234,8 @@ namespace ZendaTia
                     if (!MyPlotVar.is_imported_trace(PlotTraceSelect))
                     {
                         // ReduceTracePoints opens the paste-properties dialog. If the dialog is
-                        // cancelled it returns an empty list, because the cancel path sets max
-                        // points to 0.
+                        // cancelled it returns the trace's own points, because the cancel path sets
+                        // max points to 0.
                         if (PointList.Count > MaxPoints)
                         {
                             PointList = ReduceTracePoints(PointList, MaxPoints, "", "", PlotTraceSelect);
@@ -4651,7 +4650,7 @@ namespace ZendaTia
         /// also takes a y offset and the x range. The first and last points are read off the source
         /// at the chosen x ends. Each further point is the source point that lies farthest from the
         /// current polyline. Traces with fewer than two points are only clamped to the y limits.
-        /// Cancel or 0 max points returns an empty list.
+        /// Cancel or 0 max points returns the destination's own points.
         /// </summary>
         public List<PointD> ReduceTracePoints(List<PointD> SrcTrace, int MaxPoints, string strDstName, string strSrcName, int TraceSel)
         {
@@ -4702,12 +4701,12 @@ namespace ZendaTia
 
             if (NewMaxPoints > 0)
             {
-                // An entry above the allowed maximum, or an inverted x range, sets the count to 0,
-                // which leaves the destination empty.
+                // An entry above the allowed maximum is taken as the maximum. An inverted x range
+                // sets the count to 0, which leaves the destination unchanged.
                 if (NewMaxPoints > MaxPoints)
                 {
                     MessageBox.Show("MaxPoints out of range.\n Limits are from 2 to " + MaxPoints.ToString() + ".\nUsing MaxPoints of " + MaxPoints.ToString());
-                    NewMaxPoints = 0;
+                    NewMaxPoints = MaxPoints;
                 }
                 if (xFirstPoint >= xLastPoint)
                 {
@@ -4741,6 +4740,10 @@ namespace ZendaTia
                         DstTrace = ClampDataPoints(DstTrace);
                     }
                 }
+            }
+            if (NewMaxPoints <= 0)
+            {
+                return MyPlotVar.GetPointListCopy(TraceSel) ?? DstTrace;
             }
             return DstTrace;
         }
