@@ -1554,10 +1554,10 @@ namespace ZendaTia
 			{
 			// build menu items
 	
-				InitUnitsMenu();
-				// Kept for GetSubSel, which the menu handlers call after the menu closes.
+				// Kept for GetSubSel, which the units menu and the menu handlers call.
 				MouseX = e.X;
 				MouseY = e.Y;
+				InitUnitsMenu();
 				PopUpMenu.Show(this,new Point(e.X, e.Y));
 			}
 					
