@@ -47,12 +47,12 @@ namespace ZendaTia
 
         public void ClosePortEngineThread()
             {
-            // Waits only 100 ms for the engine thread before aborting it, then ends every port
-            // connection from the calling thread.
+            // Waits up to 10 seconds for the engine thread to close its ports before aborting it,
+            // then ends every port connection left from the calling thread.
             StopPortEngineThread = true;
                 if (this.m_PortEngineThread != null)
                     {
-                    if (!this.m_PortEngineThread.Join(100))
+                    if (!this.m_PortEngineThread.Join(10 * 1000)) // wait 10 secs
                         { this.m_PortEngineThread.Abort(); }
                     this.m_PortEngineThread = null;
                     }
@@ -96,7 +96,7 @@ namespace ZendaTia
                 portCtl.ClosePortOpenThread();
                 }
             Thread.Sleep(100);
-            PortCtlList.Clear();
+            lock (PortCtlList) { PortCtlList.Clear(); }
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 timeEndPeriod(1);
             }
@@ -120,7 +120,7 @@ namespace ZendaTia
                                 { MsgToProduct(portCtl.PortName, Reply, ""); }
                             // Controls that got CLOSE are dropped here so GetPortControl will
                             // create a fresh one for that port name.
-                            if (portCtl.RemovePortCtl) { PortCtlList.Remove(portCtl); }
+                            if (portCtl.RemovePortCtl) { lock (PortCtlList) { PortCtlList.Remove(portCtl); } }
                             }
                         }
                     }
@@ -134,7 +134,7 @@ namespace ZendaTia
                 if (strPortName == portCtl.PortName) { return portCtl; }
                 }
             PortControl portCtl1 = new PortControl(strPortName, this.main_hub);
-            PortCtlList.Add(portCtl1);
+            lock (PortCtlList) { PortCtlList.Add(portCtl1); }
             return portCtl1;
             }
 
@@ -143,11 +143,14 @@ namespace ZendaTia
         /// </summary>
         public int GetPortBusy(string strPortName)
             {
-            foreach (PortControl portCtl in this.PortCtlList)
+            lock (PortCtlList)
                 {
-                if (portCtl != null)
+                foreach (PortControl portCtl in this.PortCtlList)
                     {
-                    if (strPortName == portCtl.PortName) { return portCtl.PortBusy; }
+                    if (portCtl != null)
+                        {
+                        if (strPortName == portCtl.PortName) { return portCtl.PortBusy; }
+                        }
                     }
                 }
             return 0;
