@@ -58,7 +58,8 @@ namespace Tests
                 Assert.Equal(new[] { true, false }, App.Ui(() => rf.DaqTranferList.Select(r => r.Transfer).ToArray()));
                 byte[] device = File.ReadAllBytes(Path.Combine(DevDir, files[0]));
 
-                // The file-properties dialog is modal: the form it fills, confirmed with "apply to all".
+                // The file-properties dialog is modal: the form it fills, confirmed with "apply to all". A comma typed in
+                // a field is kept from the field separators as a semicolon.
                 App.Ui(() =>
                 {
                     FilePropForm fp = new FilePropForm();
@@ -68,7 +69,7 @@ namespace Tests
                     fp.SetElapsedTime60ft("1.1");
                     fp.SetTemp("20");
                     fp.SetHumidity("40");
-                    fp.SetNotes("dry");
+                    fp.SetNotes("dry, calm");
                     fp.SetElapsedTime330ft("3.3");
                     fp.SetElapsedTime8mi("8.8");
                     fp.SetElapsedTime1000ft("10");
@@ -83,7 +84,7 @@ namespace Tests
                 Click(rf, "buOK_Click");
 
                 string dqi = App.Ui(() => App.Hub.GetReviewFilePath("4100")) + "\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + files[0].Replace(".daq", ".dqi");
-                byte[] props = Encoding.ASCII.GetBytes("12/13/2026,Track 1,1.1,20,40,dry,3.3,8.8,10,4.4,99\0");
+                byte[] props = Encoding.ASCII.GetBytes("12/13/2026,Track 1,1.1,20,40,dry; calm,3.3,8.8,10,4.4,99\0");
                 Assert.True(App.WaitFor(() => (int)Get(pf, "xfer_file_idx") == -1 && File.Exists(dqi) && new FileInfo(dqi).Length == device.Length + props.Length));
                 Assert.Equal(device.Concat(props), File.ReadAllBytes(dqi));
             });

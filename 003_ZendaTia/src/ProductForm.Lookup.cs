@@ -65,60 +65,60 @@ namespace ZendaTia
 
                 FilePropfs.Position = FilePropfs.Length;
 
-                string data_string = xfer_file_prop.GetDateTime();
+                string data_string = xfer_file_prop.GetDateTime().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
 
                 // Eleven fields are separated by ten commas and ended by a NUL; keep this order,
-                // since readers go by position.
+                // since readers go by position. A comma typed in a field is written as ';'.
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetLocationStr();
+                data_string = xfer_file_prop.GetLocationStr().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetElapsedTime60ft();
+                data_string = xfer_file_prop.GetElapsedTime60ft().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetTemp();
+                data_string = xfer_file_prop.GetTemp().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetHumidity();
+                data_string = xfer_file_prop.GetHumidity().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetNotes();
+                data_string = xfer_file_prop.GetNotes().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetElapsedTime330ft();
+                data_string = xfer_file_prop.GetElapsedTime330ft().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetElapsedTime8mi();
+                data_string = xfer_file_prop.GetElapsedTime8mi().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetElapsedTime1000ft();
+                data_string = xfer_file_prop.GetElapsedTime1000ft().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetElapsedTime4mi();
+                data_string = xfer_file_prop.GetElapsedTime4mi().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
                 FilePropfs.WriteByte((byte)',');
 
-                data_string = xfer_file_prop.GetSpeed();
+                data_string = xfer_file_prop.GetSpeed().Replace(',', ';');
                 foreach (char datum in data_string)
                     FilePropfs.WriteByte((byte)datum);
 
